@@ -1,0 +1,9 @@
+namespace SelviTix.Modeler.Core.HTML
+{
+    /// <summary>
+    /// Holds no members.
+    /// </summary>
+    class Field
+    {
+    }
+}
