@@ -93,10 +93,10 @@ namespace SelviTix.Modeler.Core.API
 		public void Save()
 		{
 			string subkey = @"Software\OBLAVO\GeoDataModeler\Projects";
-			RegistryKey key = Registry.CurrentUser.OpenSubKey(subkey, true);
+			RegistryKey key = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(subkey, true);
 
 			if (key == null)
-				key = Registry.CurrentUser.CreateSubKey(subkey, RegistryKeyPermissionCheck.ReadWriteSubTree);
+				key = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(subkey, RegistryKeyPermissionCheck.ReadWriteSubTree);
 
 			// CreateSubKey also opens an existing subkey, so saving again overwrites the same
 			// entry. SetValue rejects null, so Name, DatabaseConnectionPath and Owner must be set
@@ -111,10 +111,10 @@ namespace SelviTix.Modeler.Core.API
 		public void Delete()
 		{
 			string subkey = @"Software\OBLAVO\GeoDataModeler\Projects";
-			RegistryKey key = Registry.CurrentUser.OpenSubKey(subkey, true);
+			RegistryKey key = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(subkey, true);
 
 			if (key == null)
-				key = Registry.CurrentUser.CreateSubKey(subkey, RegistryKeyPermissionCheck.ReadWriteSubTree);
+				key = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(subkey, RegistryKeyPermissionCheck.ReadWriteSubTree);
 			// Throws if no subkey with this id exists.
 			key.DeleteSubKey(_id);
 		}
@@ -284,12 +284,12 @@ namespace SelviTix.Modeler.Core.API
 				string subkey = @"Software\OBLAVO\DataModelArchitect\Projects";
 				// Entries under the older location are read first. While that location exists, the
 				// newer one is not read at all.
-				RegistryKey key = Registry.CurrentUser.OpenSubKey(subkey, false);
+				RegistryKey key = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(subkey, false);
 				bool isOldKey = true;
 				if (key == null)
 				{
 					string subkey2 = @"Software\OBLAVO\GeoDataModeler\Projects";
-					key = Registry.CurrentUser.OpenSubKey(subkey2, false);
+					key = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(subkey2, false);
 					isOldKey = false;
 				}
 
@@ -321,7 +321,7 @@ namespace SelviTix.Modeler.Core.API
 					// This removes the whole older tree, not only Projects, and only after every
 					// entry was copied. A failed Save throws before this line, so the old entries
 					// stay for the next read.
-					Registry.CurrentUser.DeleteSubKeyTree(@"Software\OBLAVO\DataModelArchitect");
+					Microsoft.Win32.Registry.CurrentUser.DeleteSubKeyTree(@"Software\OBLAVO\DataModelArchitect");
 				}
 				return spaces.OrderBy(w => w.Name);
 			}

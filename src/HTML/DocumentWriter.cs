@@ -156,7 +156,7 @@ namespace SelviTix.Modeler.Core.HTML
 
                         using (writer.RenderTag(HtmlTextWriterTag.Tr))
                         {
-                            HTMLUtils.AddValue(writer, value.Value);
+                            HTMLUtils.AddValue(writer, value.Value, false);
                             // Description is highlighted as changed only for rows not shown as
                             // deleted.
                             HTMLUtils.AddValue(writer, value.Description.Value, value.Description.Changed && !value.IsDeletedAnyWay);

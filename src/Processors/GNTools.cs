@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using SelviTix.Geodatabase;
 using SelviTix.Modeler.Core.Representations;
 using SelviTix.Modeler.Core.Readers;
 using ESRI.ArcGIS.Geodatabase;
@@ -371,7 +370,7 @@ namespace SelviTix.Modeler.Core.Processors
     /// <summary>
     /// Builds script text line by line and never writes two blank lines in a row.
     /// </summary>
-    public class PythonStringBuilderV2
+    public class PythonStringBuilder
     {
         private StringBuilder _stringBuilder = new StringBuilder();
         public bool lastLineBlank = false;

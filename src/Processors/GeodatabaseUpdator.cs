@@ -4,7 +4,7 @@ using ESRI.ArcGIS.Catalog;
 using ESRI.ArcGIS.Display;
 using ESRI.ArcGIS.Geodatabase;
 using ESRI.ArcGIS.Geometry;
-using ESRI.ArcGIS.System;
+using ESRI.ArcGIS.esriSystem;
 using SelviTix.Modeler.Core.Representations;
 using SelviTix.Modeler.Core.Utilities;
 using System;

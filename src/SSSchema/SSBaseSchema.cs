@@ -56,9 +56,9 @@ namespace SelviTix.Modeler.Core.SSSchema
                     if (fieldInfo.IsLiteral)
                     {
 
-                        // ExportType.None means the column appears in every export; any other
+                        // ExportType.Baseline, the default, means the column appears in every export; any other
                         // value limits it to exactly that export type.
-                        if (excelColumnInfo.ExportTypeOptions != ExportType.None && excelColumnInfo.ExportTypeOptions != exportType)
+                        if (excelColumnInfo.ExportTypeOptions != ExportType.Baseline && excelColumnInfo.ExportTypeOptions != exportType)
                         {
                             continue;
                         }
@@ -88,7 +88,7 @@ namespace SelviTix.Modeler.Core.SSSchema
                     if (fieldInfo.IsLiteral)
                     {
 
-                        if (excelColumnInfo.ExportTypeOptions != ExportType.None && excelColumnInfo.ExportTypeOptions != exportType)
+                        if (excelColumnInfo.ExportTypeOptions != ExportType.Baseline && excelColumnInfo.ExportTypeOptions != exportType)
                         {
                             continue;
                         }

@@ -4,7 +4,6 @@ using ESRI.ArcGIS.Geodatabase;
 using SelviTix.Modeler.Core.API;
 using SelviTix.Modeler.Core.Representations;
 using SelviTix.Modeler.Core.Utilities;
-using SelviTix.Modeler.Core.Utilities.EsriUtils;
 
 using NPOI.HSSF.UserModel;
 using NPOI.SS.UserModel;
