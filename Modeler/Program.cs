@@ -293,7 +293,10 @@ namespace SelviTix.Modeler
             }
             finally
             {
-                project.CleanupWorkspace();
+                // Releases the COM workspace; the stand-in's workspace is no COM object, so
+                // Marshal refuses it and there is nothing to release.
+                try { project.CleanupWorkspace(); }
+                catch (ArgumentException) { }
             }
         }
     }

@@ -28,7 +28,7 @@ namespace SelviTix.Modeler.Core.Utilities
 
         public static void WriteSheet(IWorkbook wb, string sheetName, string[] columns, IEnumerable<SpreadsheetRow> rows)
         {
-            ISheet sheet = wb.CreateSheet(sheetName);
+            ISheet sheet = wb.CreateSheet(Utils.GetValidSheetName(wb, sheetName));
             IRow header = Utils.CreateRow(sheet, 0, columns.Length);
             for (int i = 0; i < columns.Length; i++)
                 header.Cells[i].SetCellValue(columns[i]);
