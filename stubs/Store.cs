@@ -26,7 +26,8 @@
 //   An OBJECTID field (type OID) is implied first when the class has no OID field; a feature
 //   class without a Geometry field gets a SHAPE field built from shapeType/hasM/hasZ (Polygon for
 //   annotation); an annotation class gets the annotation fields it lacks (FEATUREID,
-//   ANNOTATIONCLASSID, SYMBOLID: Integer; TEXTSTRING: String 255).
+//   ANNOTATIONCLASSID, SYMBOLID: Integer; TEXTSTRING: String 255) and, without <subtypes>, one
+//   subtype per label class on ANNOTATIONCLASSID (code = label class id, name = its name).
 //
 //   <field name= type= [alias=] [length=] [precision=] [scale=] [nullable=] [required=]
 //          [editable=] [domain=] [default=] [modelNames=] [shapeType= hasM= hasZ= (Geometry)]/>
@@ -36,8 +37,9 @@
 //     false for OID and GlobalID.
 //   <subtypes field= [default=]> <subtype code= name=> <field name= [domain=] [default=]/> ...
 //     A field not listed under a subtype (or an absent attribute) takes the field's own domain
-//     and default; domain="" / default="" mean none for that subtype. A class without subtypes
-//     enumerates one subtype: code 0 named after the class.
+//     and default when the file is read (and a new subtype or field takes them when added);
+//     domain="" / default="" mean none for that subtype. Saving writes only what differs from the
+//     field. A class without subtypes enumerates one subtype: code 0 named after the class.
 //   <index [name=] fields="A,B" [unique=false] [ascending=true]/>
 //   <editorTracking [enabled=true] creator= createdAt= editor= editedAt= [utc=true]/>
 //   <annotation [linkedClass=] [referenceScale=0] [units=Feet|Meters] [autoCreate=true]
@@ -800,6 +802,12 @@ namespace ESRI.ArcGIS.Geodatabase
                     int at = c.Fields.IndexOf(shape) + 1;
                     foreach (var f in Fields.DataOf(new ESRI.ArcGIS.Carto.AnnotationFeatureClassDescription().RequiredFields))
                         if (c.Field(f.Name) == null) c.Fields.Insert(at++, f);
+                    if (!c.HasSubtypeField)
+                    {
+                        c.SubtypeField = "ANNOTATIONCLASSID";
+                        foreach (var l in c.Anno.Labels) c.Subtypes.Add(new SubtypeData { Code = l.Id, Name = l.Name });
+                        c.DefaultSubtype = c.Anno.Labels.Select(l => l.Id).FirstOrDefault();
+                    }
                 }
             }
 

@@ -122,12 +122,14 @@ namespace ESRI.ArcGIS.Geodatabase
         static readonly Regex UpdateSql = new Regex(@"^\s*UPDATE\s+(?<t>[^\s]+)\s+SET\s+(?<a>[^\s=]+)\s*=\s*(?<b>[^\s=;]+)\s*;?\s*$", RegexOptions.IgnoreCase);
 
         /// <summary>Only "UPDATE table SET a = b" (copying column b into column a of every stored
-        /// row) is understood; anything else throws.</summary>
+        /// row; the table may be named by its versioned view) is understood; anything else throws.</summary>
         public void ExecuteSQL(string sql)
         {
             var m = UpdateSql.Match(sql ?? "");
             if (!m.Success) throw StoreError.Com("the stand-in only executes UPDATE <table> SET <column> = <column>: " + sql);
-            var c = ResolveClass(m.Groups["t"].Value) ?? throw StoreError.Com("no table " + m.Groups["t"].Value + " for: " + sql);
+            string t = m.Groups["t"].Value;
+            var c = ResolveClass(t) ?? Resolve(Store.Classes.Where(x => x.Versioned && !string.IsNullOrEmpty(x.VersionedView)), x => x.VersionedView, t)
+                ?? throw StoreError.Com("no table " + t + " for: " + sql);
             var to = c.Field(m.Groups["a"].Value) ?? throw StoreError.Com("no column " + m.Groups["a"].Value + " in " + c.Name);
             var from = c.Field(m.Groups["b"].Value) ?? throw StoreError.Com("no column " + m.Groups["b"].Value + " in " + c.Name);
             if (!to.Editable || to.Type == esriFieldType.esriFieldTypeOID) throw StoreError.Com("column " + to.Name + " cannot be updated");
