@@ -54,7 +54,7 @@ namespace SelviTix.Modeler.Core.Utilities
             {
                 // ParseTableName splits a name like "db.owner.roads" into catalog, schema and
                 // table; the catalog is dropped, giving "owner.roads".
-                ISQLSyntax syntax = (ISQLSyntax)dataset;
+                ISQLSyntax syntax = (ISQLSyntax)workSpace;
                 syntax.ParseTableName(dataset.Name, out string catalog, out string schema, out string table);
 
                 return schema + "." + table;
