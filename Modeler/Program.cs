@@ -251,7 +251,7 @@ namespace SelviTix.Modeler
                 DBRep db = new DBRep();
                 GDBReader.ReadGDB(db, logger, project.DatabaseConnection, project.Owner, true, out IWorkspace ws, arcfm);
                 if (!arcfm && modelNames != null)
-                    ModelNameReader.Process(ws, ref db, true, File.ReadAllText(modelNames));
+                    ModelNameReader.Process(ws, ref db, true, Path.GetFullPath(modelNames));
 
                 if (ssMode)
                 {

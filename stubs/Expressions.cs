@@ -91,7 +91,7 @@ namespace ESRI.ArcGIS.Carto
     internal sealed class LabelScript : IAnnotationExpressionParser, IIndexedString
     {
         enum K { Field, Str, Name, Sym, End }
-        sealed class Tok { public K Kind; public string Text; public int Line, Col; }
+        sealed class Tok { public K Kind; public string Text; public int Line, Col, EndCol; }
         sealed class Env
         {
             public Dictionary<string, string> Fields = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
@@ -164,7 +164,7 @@ namespace ESRI.ArcGIS.Carto
         void Lex(string s)
         {
             int line = 1, lineStart = 0, i = 0;
-            void Add(K kind, string text, int at) => _toks.Add(new Tok { Kind = kind, Text = text, Line = line, Col = at - lineStart + 1 });
+            void Add(K kind, string text, int at, int end) => _toks.Add(new Tok { Kind = kind, Text = text, Line = line, Col = at - lineStart + 1, EndCol = end - lineStart + 1 });
             while (i < s.Length)
             {
                 char c = s[i];
@@ -194,7 +194,7 @@ namespace ESRI.ArcGIS.Carto
                         Fail(line, col, "[" + name + "] is not a field name");
                     else
                     {
-                        Add(K.Field, name, i);
+                        Add(K.Field, name, i, j + 1);
                         if (!_fields.Contains(name, StringComparer.OrdinalIgnoreCase)) _fields.Add(name);
                     }
                     i = j + 1;
@@ -221,7 +221,7 @@ namespace ESRI.ArcGIS.Carto
                         sb.Append(s[j]);
                     }
                     if (j >= s.Length || s[j] != c) { Fail(line, col, "string without its closing quote"); i = j; continue; }
-                    Add(K.Str, sb.ToString(), i);
+                    Add(K.Str, sb.ToString(), i, j + 1);
                     i = j + 1;
                     continue;
                 }
@@ -229,11 +229,11 @@ namespace ESRI.ArcGIS.Carto
                 {
                     int j = i;
                     while (j < s.Length && (char.IsLetterOrDigit(s[j]) || s[j] == '_')) j++;
-                    Add(K.Name, s.Substring(i, j - i), i);
+                    Add(K.Name, s.Substring(i, j - i), i, j);
                     i = j;
                     continue;
                 }
-                Add(K.Sym, c.ToString(), i);
+                Add(K.Sym, c.ToString(), i, i + 1);
                 i++;
             }
             _toks.Add(new Tok { Kind = K.End, Text = "end of text", Line = line, Col = s.Length - lineStart + 1 });
@@ -244,8 +244,8 @@ namespace ESRI.ArcGIS.Carto
         Tok At(int p)
         {
             var t = _toks[Math.Min(p, _toks.Count - 1)];
-            if (t.Kind != K.End && (p >= _end || (_line > 0 && t.Line != _line)))
-                return new Tok { Kind = K.End, Text = "end of statement", Line = t.Line, Col = t.Col };
+            if (t.Kind != K.End && (p >= _end || (_line > 0 && t.Line != _line)))   // just after the last token read
+                return p > 0 ? new Tok { Kind = K.End, Text = "end of statement", Line = _toks[p - 1].Line, Col = _toks[p - 1].EndCol } : _toks[_toks.Count - 1];
             return t;
         }
         bool Sym(Tok t, string s) => t.Kind == K.Sym && t.Text == s;

@@ -335,7 +335,7 @@ namespace SelviTix.Modeler.Core.Readers
 					bool? isArchived = Utils.GetCellBoolValue(annosheet, i, "Archived");
 					bool? hasAttachments = Utils.GetCellBoolValue(annosheet, i, "Attachments Enabled");
 					bool? isArcFM = Utils.GetCellBoolValue(annosheet, i, "ArcFM Object");
-					bool? hasGlobalID = Utils.GetCellBoolValue(annosheet, i, "Global ID");
+					bool? hasGlobalID = Utils.GetCellBoolValue(annosheet, i, "Global ID", true);
 					string globalIDField = Utils.GetCellValue(annosheet, i, "Global ID Field", true, false);
 					string annoSR = Utils.GetCellValue(annosheet, i, "Spatial Reference", true, false);
 

@@ -158,6 +158,24 @@ namespace Modeler.Tests
             return rows;
         }
 
+        /// <summary>
+        /// Changes a saved workbook as a user would: sets cells of the first row whose key column
+        /// holds the key, or adds a row when key is null.
+        /// </summary>
+        public static void Edit(string path, string sheetName, string keyColumn, string key, params (string Column, string Value)[] cells)
+        {
+            IWorkbook wb = Open(path);
+            ISheet sheet = wb.GetSheet(sheetName);
+            IRow header = sheet.GetRow(0);
+            Func<string, int> column = name => Enumerable.Range(0, header.LastCellNum).First(c => header.GetCell(c).StringCellValue == name);
+            IRow row = key == null ? sheet.CreateRow(sheet.LastRowNum + 1)
+                : Enumerable.Range(1, sheet.LastRowNum).Select(sheet.GetRow).First(r => r?.GetCell(column(keyColumn))?.ToString() == key);
+            foreach (var cell in cells)
+                (row.GetCell(column(cell.Column)) ?? row.CreateCell(column(cell.Column))).SetCellValue(cell.Value);
+            using (var stream = File.Create(path))
+                wb.Write(stream);
+        }
+
         public static List<string> Column(IWorkbook wb, string sheetName, string column)
         {
             return Rows(wb, sheetName).Select(w => w.TryGetValue(column, out string v) ? v : "").ToList();
