@@ -510,10 +510,10 @@ namespace SelviTix.Modeler.Core.Readers
 							db.Errors.Add(string.Format(Resources.ERR_SS_FIELDNAME_TOOLONG, fieldName, tableName));
 						}
 
-						// add all the subtypes codes for new field to the -1
+						// add the table's subtype codes to the new field, which already holds its -1
 						if (fc is TableRep)
 						{
-							foreach (TableSubtypeRep subtypeRep in (fc as TableRep).Subtypes)
+							foreach (TableSubtypeRep subtypeRep in (fc as TableRep).Subtypes.Where(w => w.SubtypeCode != -1))
 							{
 								field.SubtypeProperties.Add(new FieldSubtypeRep(field, subtypeRep));
 							}

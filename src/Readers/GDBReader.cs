@@ -1233,7 +1233,7 @@ namespace SelviTix.Modeler.Core.Readers
 
                             if (propRep == null)
                             {
-                                propRep = new FieldSubtypeRep(fieldRep, subtypeRep);
+                                propRep = new FieldSubtypeRep(fieldRep, subtypeRep) { IsNew = subtypeRep.IsNew };
                                 fieldRep.SubtypeProperties.Add(propRep);
                             }
                             propRep.Domain.UpdateValue(detectPropChanges, domainName);
