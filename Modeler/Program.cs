@@ -293,10 +293,7 @@ namespace SelviTix.Modeler
             }
             finally
             {
-                // Releases the COM workspace; the stand-in's workspace is no COM object, so
-                // Marshal refuses it and there is nothing to release.
-                try { project.CleanupWorkspace(); }
-                catch (ArgumentException) { }
+                project.CleanupWorkspace();
             }
         }
     }

@@ -85,7 +85,9 @@ namespace SelviTix.Modeler.Core.API
 		{
 			if(_ws != null)
 			{
-				System.Runtime.InteropServices.Marshal.ReleaseComObject(_ws);
+				// Only a COM workspace has a reference to release; the stand-in's is a plain object.
+				if (System.Runtime.InteropServices.Marshal.IsComObject(_ws))
+					System.Runtime.InteropServices.Marshal.ReleaseComObject(_ws);
 				_ws = null;
 			}
 		}

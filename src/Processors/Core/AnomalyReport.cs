@@ -200,7 +200,7 @@ namespace SelviTix.Modeler.Core.Processors.Core
                                 // itself stays in use.
                                 IFeatureCursor cursor = fc.Search(null, true);
                                 exFeature = cursor.NextFeature();
-                                Marshal.ReleaseComObject(cursor);
+                                if (Marshal.IsComObject(cursor)) Marshal.ReleaseComObject(cursor);
                             }
                             else
                             {

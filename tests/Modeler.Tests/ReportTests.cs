@@ -1,0 +1,93 @@
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+using Xunit;
+
+namespace Modeler.Tests
+{
+    public class ReportTests
+    {
+        private static string Page(string folder, string page)
+        {
+            return Regex.Replace(File.ReadAllText(Path.Combine(folder, page)), @">\s+<", "><");
+        }
+
+        [Fact]
+        public void HtmlReportNamesEveryItemAndMarksTheDeltas()
+        {
+            using (var project = new StoreProject(Stores.Electric))
+            {
+                project.Run("HTML Report");
+                string folder = Path.Combine(project.OutputFolder, "HTML Report");
+                Assert.True(File.Exists(Path.Combine(folder, "css", "main.css")));
+                string fds = File.ReadAllText(Path.Combine(folder, "fds.html")), tables = File.ReadAllText(Path.Combine(folder, "tables.html"));
+                string domains = File.ReadAllText(Path.Combine(folder, "domains.html"));
+                Assert.Contains("Electric", fds);
+                foreach (var name in new[] { "Pole (Utility Pole)", "PriOH (PriOH)", "Inspection (Inspections)" })
+                    Assert.Contains(name, tables);
+                foreach (var name in new[] { "SUBTYPECD", "MATERIAL", "HEIGHT", "NOTE", "POLEOID" })
+                    Assert.Contains("<td>" + name + "</td>", tables);
+                foreach (var name in new[] { "Material", "Height", "Wood", "Steel" })
+                    Assert.Contains(name, domains);
+                Assert.DoesNotContain("class=\"added\"", tables + domains);
+
+                project.Run("Data Model Spreadsheet");
+                string model = Path.Combine(project.Folder, "model.xls");
+                File.Copy(Path.Combine(project.OutputFolder, "Data Model " + project.Name + ".xls"), model);
+                Workbooks.Edit(model, "Tables", "Name", null, ("Name", "Crew"), ("Type", "Object Class"));
+                Workbooks.Edit(model, "Fields", "Table", null, ("Table", "Crew"), ("Field Name", "CREWNAME"), ("Type", "Text"));
+                Workbooks.Edit(model, "Fields", "Field Name", "NOTE", ("Alias", "Inspection Note"));
+                Workbooks.Edit(model, "Domain Values", "Code", null, ("Domain Name", "Material"), ("Code", "C"), ("Description", "Concrete"));
+                project.Run("HTML Report", "--mode", "CompareDBtoSS", "--spreadsheet", model);
+
+                tables = Page(folder, "tables.html");
+                Assert.Contains("<tr class=\"added\"><td>CREWNAME</td>", tables);
+                Assert.Contains("<td class=\"changed\">Inspection Note</td>", tables);
+                Assert.Contains("<tr class=\"added\"><td>C</td><td>Concrete</td>", Page(folder, "domains.html"));
+                Assert.Contains("class=\"added\"><a href=\"tables.html#table-crew\">Crew</a>", Page(folder, "fds.html"));
+            }
+        }
+
+        private const string Anomalies = @"<geodatabase>
+  <codedValueDomain name=""Material"" type=""String""><code value=""W"" name=""Wood""/><code value=""STEEL"" name=""Steel""/></codedValueDomain>
+  <codedValueDomain name=""Unused"" type=""String""><code value=""A"" name=""Alpha""/></codedValueDomain>
+  <codedValueDomain name=""Empty"" type=""String""/>
+  <featureClass name=""Pole"" shapeType=""Point"">
+    <field name=""MATERIAL"" type=""String"" length=""2"" domain=""Material""/>
+    <field name=""OWNER"" type=""String"" length=""20"" alias=""Owner""/>
+    <field name=""TAG"" type=""String"" length=""5"" domain=""Empty""/>
+    <index name=""IX_SHAPE"" fields=""SHAPE""/>
+    <row MATERIAL=""W"" OWNER=""City""/>
+  </featureClass>
+  <featureClass name=""Tower"" shapeType=""Point""><field name=""OWNER"" type=""String"" alias=""Tower Owner""/></featureClass>
+  <featureClass name=""PoleAnno"" featureType=""Annotation"">
+    <index name=""IX_SHAPE"" fields=""SHAPE""/>
+    <annotation linkedClass=""Pole"">
+      <symbol id=""0""/>
+      <labelClass name=""Good"" expression=""[MATERIAL] &amp; &quot; &quot; &amp; [OWNER]""/>
+      <labelClass name=""Missing"" expression=""[COLOR]""/>
+      <labelClass name=""Broken"" expression=""[OWNER] &amp;""/>
+    </annotation>
+  </featureClass>
+</geodatabase>";
+
+        [Fact]
+        public void AnomalyReportListsExactlyTheStoresAnomalies()
+        {
+            using (var project = new StoreProject(Anomalies))
+            {
+                project.Run("Anomaly Report");
+                var wb = Workbooks.Open(Path.Combine(project.OutputFolder, "Anomaly Report " + project.Name + ".xls"));
+                Assert.Equal(new[] { "Unused" }, Workbooks.Column(wb, "Unused Domains", "Domain"));
+                Assert.Equal(new[] { "Empty" }, Workbooks.Column(wb, "Emtpy Domains", "Domain Name"));
+                Assert.Equal(new[] { "Pole.MATERIAL:2<5" }, Workbooks.Rows(wb, "Domain Field Lengths").Select(w => w["Table"] + "." + w["Field"] + ":" + w["Column Length"] + "<" + w["Domain Code Length"]));
+                Assert.Equal(new[] { "OWNER:Owner, Tower Owner" }, Workbooks.Rows(wb, "Inconsistent Field Aliases").Select(w => w["Field Name"] + ":" + w["Aliases"]));
+                Assert.Equal(new[] { "Tower" }, Workbooks.Column(wb, "Missing Spatial Indexes", "Table Name"));
+                Assert.Equal(new[] { "Missing", "Broken" }, Workbooks.Column(wb, "Invalid Anno Expressions", "Annotation Class"));
+                Assert.Equal(new[] { "Missing:COLOR" }, Workbooks.Rows(wb, "Invalid Fields in Anno Expressi").Select(w => w["Annotation Class"] + ":" + w["Field"]));
+                foreach (var none in new[] { "Domain Description Duplicates", "Inconsistent Field Values", "Field Domain Type Mismatch" })
+                    Assert.Empty(Workbooks.Rows(wb, none));
+            }
+        }
+    }
+}
