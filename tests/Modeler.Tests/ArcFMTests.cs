@@ -28,18 +28,12 @@ namespace Modeler.Tests
             .Replace(@"<table name=""Inspection"" alias=""Inspections"">", @"<table name=""Inspection"" alias=""Inspections"" modelNames=""INSPECTION"">
     <arcfm displayField=""NOTE""><subtype><program type=""FeatureUpdateExecuted"" name=""Stamp Date"" uid=""{33333333-3333-3333-3333-333333333333}""/></subtype></arcfm>");
 
-        private static string Export(StoreProject project, params string[] options)
-        {
-            project.Run("Data Model Spreadsheet", new[] { "--arcfm" }.Concat(options).ToArray());
-            return Path.Combine(project.OutputFolder, "Data Model " + project.Name + ".xls");
-        }
-
         [Fact]
         public void ExportWritesExactlyTheStoresArcFMProperties()
         {
             using (var project = new StoreProject(Store))
             {
-                var wb = Workbooks.Open(Export(project));
+                var wb = Workbooks.Open(project.Export("--arcfm"));
                 Assert.Equal(new[] { "Inspection:INSPECTION", "Pole:POLE", "Pole:STRUCTURE" }, Workbooks.Rows(wb, "Table Model Names").Select(w => w["Table Name"] + ":" + w["Model Name"]));
                 Assert.Equal(new[] { "Pole.MATERIAL:POLEMATERIAL" }, Workbooks.Rows(wb, "Field Model Names").Select(w => w["Table Name"] + "." + w["Field Name"] + ":" + w["Model Name"]));
                 Assert.Equal(new[] { "Inspection Default Feature Update:Stamp Date", "Pole 1 Feature Create:Set Defaults" },
@@ -59,11 +53,10 @@ namespace Modeler.Tests
         {
             using (var project = new StoreProject(Store))
             {
-                string model = Path.Combine(project.Folder, "model.xls");
-                File.Copy(Export(project), model);
+                string model = project.ExportCopy("--arcfm");
                 Workbooks.Edit(model, "Table Programs", "Program Name", "Set Defaults", ("Program Name", "Set Pole Defaults"));
 
-                var wb = Workbooks.Open(Export(project, "--mode", "CompareDBtoSS", "--spreadsheet", model));
+                var wb = Workbooks.Open(project.Export("--arcfm", "--mode", "CompareDBtoSS", "--spreadsheet", model));
                 Assert.Equal(new[] { "Pole 1:Set Defaults", "Pole 1:Set Pole Defaults" }, Workbooks.Rows(wb, "Table Programs").Select(w => w["Table Name"] + " " + w["Subtype Code"] + ":" + w["Program Name"]));
                 foreach (var sheet in new[] { "Table Model Names", "Field Model Names", "Field Programs", "Tables", "Field Subtypes" })
                     Assert.True(Workbooks.Rows(wb, sheet).Count == 0, sheet);

@@ -10,26 +10,13 @@ namespace Modeler.Tests
             "Domain Values", "Relationships", "Anno Feature Classes", "Anno Classes", "Subtypes", "Field Subtypes",
             "GN Junction Rules", "GN Edge Rules", "Table Model Names", "Field Model Names", "Table Programs", "Field Programs", "Indexes" };
 
-        private static string Export(StoreProject project, params string[] options)
-        {
-            project.Run("Data Model Spreadsheet", options);
-            return Path.Combine(project.OutputFolder, "Data Model " + project.Name + ".xls");
-        }
-
-        private static string ExportCopy(StoreProject project)
-        {
-            string copy = Path.Combine(project.Folder, "model.xls");
-            File.Copy(Export(project), copy);
-            return copy;
-        }
-
         [Fact]
         public void WorkbookReadStraightBackShowsNoChange()
         {
             using (var project = new StoreProject(Stores.Electric))
             {
-                string model = ExportCopy(project);
-                var wb = Workbooks.Open(Export(project, "--mode", "CompareDBtoSS", "--spreadsheet", model));
+                string model = project.ExportCopy();
+                var wb = Workbooks.Open(project.Export("--mode", "CompareDBtoSS", "--spreadsheet", model));
                 foreach (var sheet in DataSheets)
                     Assert.True(Workbooks.Rows(wb, sheet).Count == 0, sheet);
                 Assert.All(Workbooks.Column(wb, "Summary", "Delta Count"), w => Assert.Equal("0", w));
@@ -42,7 +29,7 @@ namespace Modeler.Tests
         {
             using (var project = new StoreProject(Stores.Electric))
             {
-                string model = ExportCopy(project);
+                string model = project.ExportCopy();
                 Workbooks.Edit(model, "Tables", "Name", null, ("Name", "Crew"), ("Type", "Object Class"));
                 Workbooks.Edit(model, "Fields", "Table", null, ("Table", "Crew"), ("Field Name", "CREWNAME"), ("Type", "Text"), ("Length", "40"));
                 Workbooks.Edit(model, "Fields", "Table", null, ("Table", "Crew"), ("Field Name", "SIZE"), ("Type", "Short Integer"));
@@ -51,7 +38,7 @@ namespace Modeler.Tests
                 Workbooks.Edit(model, "Domain Values", "Code", null, ("Domain Name", "Material"), ("Code", "C"), ("Description", "Concrete"));
                 Workbooks.Edit(model, "Subtypes", "Table Name", null, ("Table Name", "Pole"), ("Subtype Code", "2"), ("Description", "Steel"));
 
-                var wb = Workbooks.Open(Export(project, "--mode", "CompareDBtoSS", "--spreadsheet", model));
+                var wb = Workbooks.Open(project.Export("--mode", "CompareDBtoSS", "--spreadsheet", model));
                 Assert.Equal(new[] { "Crew" }, Workbooks.Column(wb, "Tables", "Name"));
                 Assert.Equal(new[] { "Inspection.NOTE", "Crew.CREWNAME", "Crew.SIZE" }, Workbooks.Rows(wb, "Fields").Select(w => w["Table"] + "." + w["Field Name"]));
                 Assert.Equal("Inspection Note", Workbooks.Rows(wb, "Fields")[0]["Alias"]);
@@ -71,7 +58,7 @@ namespace Modeler.Tests
             using (var secondary = new StoreProject(Stores.Electric.Replace(@"<field name=""POLEOID"" type=""Integer""/>", @"<field name=""POLEOID"" type=""Double""/>")
                 .Replace("</geodatabase>", @"<table name=""Crew""><field name=""CREWNAME"" type=""String""/></table></geodatabase>")))
             {
-                var wb = Workbooks.Open(Export(project, "--mode", "CompareDBtoDB", "--secondary", secondary.Name));
+                var wb = Workbooks.Open(project.Export("--mode", "CompareDBtoDB", "--secondary", secondary.Name));
                 Assert.Equal(new[] { "Crew" }, Workbooks.Column(wb, "Tables", "Name"));
                 Assert.Equal(new[] { "Inspection.POLEOID:Double", "Crew.CREWNAME:Text" },
                     Workbooks.Rows(wb, "Fields").Select(w => w["Table"] + "." + w["Field Name"] + ":" + w["Type"]));
@@ -89,7 +76,7 @@ namespace Modeler.Tests
                 string xml = Path.Combine(project.Folder, "models.xml");
                 File.WriteAllText(xml, "<EXPORT><MODELNAMES><OBJECTCLASSNAME>Pole</OBJECTCLASSNAME><CLASSNAMES><MODELNAME>POLE</MODELNAME></CLASSNAMES>"
                     + "<FIELDNAMES><NAME>MATERIAL</NAME><MODELNAME>POLEMATERIAL</MODELNAME><NAME>NONE</NAME><MODELNAME>LOST</MODELNAME></FIELDNAMES></MODELNAMES></EXPORT>");
-                var wb = Workbooks.Open(Export(project, "--modelnames", xml));
+                var wb = Workbooks.Open(project.Export("--modelnames", xml));
                 Assert.Equal(new[] { "Pole:POLE" }, Workbooks.Rows(wb, "Table Model Names").Select(w => w["Table Name"] + ":" + w["Model Name"]));
                 Assert.Equal(new[] { "Pole.MATERIAL:POLEMATERIAL" }, Workbooks.Rows(wb, "Field Model Names").Select(w => w["Table Name"] + "." + w["Field Name"] + ":" + w["Model Name"]));
             }
@@ -100,9 +87,9 @@ namespace Modeler.Tests
         {
             using (var project = new StoreProject(Stores.Electric))
             {
-                string model = ExportCopy(project);
+                string model = project.ExportCopy();
                 Workbooks.Edit(model, "Relationships", "Name", "PoleInspection", ("Origin Table", "Ghost"));
-                var wb = Workbooks.Open(Export(project, "--mode", "CompareDBtoSS", "--spreadsheet", model));
+                var wb = Workbooks.Open(project.Export("--mode", "CompareDBtoSS", "--spreadsheet", model));
                 Assert.Equal("Origin table Ghost in relatioship PoleInspection does not exist", wb.GetSheet("Errors").GetRow(0).GetCell(0).StringCellValue);
                 Assert.Equal(0, wb.GetSheet("Errors").LastRowNum);
             }

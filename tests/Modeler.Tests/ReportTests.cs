@@ -31,9 +31,7 @@ namespace Modeler.Tests
                     Assert.Contains(name, domains);
                 Assert.DoesNotContain("class=\"added\"", tables + domains);
 
-                project.Run("Data Model Spreadsheet");
-                string model = Path.Combine(project.Folder, "model.xls");
-                File.Copy(Path.Combine(project.OutputFolder, "Data Model " + project.Name + ".xls"), model);
+                string model = project.ExportCopy();
                 Workbooks.Edit(model, "Tables", "Name", null, ("Name", "Crew"), ("Type", "Object Class"));
                 Workbooks.Edit(model, "Fields", "Table", null, ("Table", "Crew"), ("Field Name", "CREWNAME"), ("Type", "Text"));
                 Workbooks.Edit(model, "Fields", "Field Name", "NOTE", ("Alias", "Inspection Note"));

@@ -101,6 +101,25 @@ namespace Modeler.Tests
             return output;
         }
 
+        /// <summary>
+        /// Runs the spreadsheet export and gives the workbook's path.
+        /// </summary>
+        public string Export(params string[] options)
+        {
+            Run("Data Model Spreadsheet", options);
+            return Path.Combine(OutputFolder, "Data Model " + Name + ".xls");
+        }
+
+        /// <summary>
+        /// A copy of the exported workbook, for the test to edit and read back.
+        /// </summary>
+        public string ExportCopy(params string[] options)
+        {
+            string copy = Path.Combine(Folder, "model.xls");
+            File.Copy(Export(options), copy);
+            return copy;
+        }
+
         public string StoreXml => File.ReadAllText(Path.Combine(Gdb, "geodatabase.xml"));
 
         public void Dispose()

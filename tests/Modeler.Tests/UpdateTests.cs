@@ -7,21 +7,13 @@ namespace Modeler.Tests
 {
     public class UpdateTests
     {
-        private static string ExportCopy(StoreProject project)
-        {
-            project.Run("Data Model Spreadsheet");
-            string copy = Path.Combine(project.Folder, "model.xls");
-            File.Copy(Path.Combine(project.OutputFolder, "Data Model " + project.Name + ".xls"), copy);
-            return copy;
-        }
-
         /// <summary>
         /// A new table with two fields and a coded domain, a field alias, a subtype default and a
         /// table marked for delete.
         /// </summary>
         private static string EditedModel(StoreProject project)
         {
-            string model = ExportCopy(project);
+            string model = project.ExportCopy();
             Workbooks.Edit(model, "Tables", "Name", null, ("Name", "Crew"), ("Type", "Object Class"), ("Geodatabase Table", "TRUE"));
             Workbooks.Edit(model, "Fields", "Table", null, ("Table", "Crew"), ("Field Name", "KIND"), ("Type", "Text"), ("Length", "1"), ("Domain", "CrewKind"));
             Workbooks.Edit(model, "Fields", "Table", null, ("Table", "Crew"), ("Field Name", "HEADCOUNT"), ("Type", "Short Integer"));
@@ -35,8 +27,7 @@ namespace Modeler.Tests
 
         private static NPOI.SS.UserModel.IWorkbook Compare(StoreProject project, string model)
         {
-            project.Run("Data Model Spreadsheet", "--mode", "CompareDBtoSS", "--spreadsheet", model);
-            return Workbooks.Open(Path.Combine(project.OutputFolder, "Data Model " + project.Name + ".xls"));
+            return Workbooks.Open(project.Export("--mode", "CompareDBtoSS", "--spreadsheet", model));
         }
 
         [Fact]
@@ -89,7 +80,7 @@ namespace Modeler.Tests
                 + @"<field name=""CREATEUSER"" type=""String""/><field name=""CREATEDATE"" type=""Date""/><field name=""UPDATEUSER"" type=""String""/><field name=""UPDATEDATE"" type=""Date""/>");
             using (var project = new StoreProject(tracked))
             {
-                string model = ExportCopy(project);
+                string model = project.ExportCopy();
                 Workbooks.Edit(model, "Tables", "Name", "Inspection", ("Editor Tracking", "TRUE"));
                 Assert.Contains("Editor tracking enabled on Inspection.", project.RunWithInput("y\n", "Set Editor Tracking", "--mode", "UpdateDBFromSS", "--spreadsheet", model));
                 Assert.Equal(new[] { "Inspection" }, StoreProject.Read(project.Gdb, "").Tables.Where(w => w.EditorTracking.Value).Select(w => w.Name));
