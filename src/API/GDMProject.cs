@@ -119,6 +119,7 @@ namespace SelviTix.Modeler.Core.API
 				key = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(subkey, RegistryKeyPermissionCheck.ReadWriteSubTree);
 			// Throws if no subkey with this id exists.
 			key.DeleteSubKey(_id);
+			key.Close();
 		}
 		public override string ToString()
 		{
@@ -312,12 +313,14 @@ namespace SelviTix.Modeler.Core.API
 						p.DatabaseConnectionPath = (string)pKey.GetValue("DatabaseConnection");
 						p.Owner = (string)pKey.GetValue("Owner");
 					}
+					pKey.Close();
 
 					spaces.Add(p);
 					// Saving under the same id copies the entry to the new location.
 					if (isOldKey)
 						p.Save();
 				}
+				key.Close();
 				if(isOldKey)
 				{
 					// This removes the whole older tree, not only Projects, and only after every

@@ -90,6 +90,7 @@ namespace SelviTix.Modeler.Core.Config
             appSettings.SetValue("ShowReportOnlyFields", ShowReportOnlyFields ? 1 : 0);
             appSettings.SetValue("ExportRequiredFields", ExportRequiredFields ? 1 : 0);
 
+            appSettings.Close();
             mainKey.Close();
         }
 
@@ -102,11 +103,8 @@ namespace SelviTix.Modeler.Core.Config
             var settingsFile = new XmlSerializer(typeof(GDMConfigFileSettings));
             var directory = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
             var settingsPath = Path.Combine(directory, "settings.xml");
-            var settingsStream = new StreamReader(settingsPath);
-
-            _configSettings = (GDMConfigFileSettings) settingsFile.Deserialize(settingsStream);
-
-            settingsStream.Close();
+            using (var settingsStream = new StreamReader(settingsPath))
+                _configSettings = (GDMConfigFileSettings) settingsFile.Deserialize(settingsStream);
 
             var settingsRegKey = Registry.CurrentUser.OpenSubKey("Software\\OBLAVO\\GeoDataModeler");
             var projectsDir = "";
@@ -127,6 +125,7 @@ namespace SelviTix.Modeler.Core.Config
                     // counts as true.
                     ShowReportOnlyFields = (int) appSettings.GetValue("ShowReportOnlyFields", 0) == 1;
                     ExportRequiredFields = (int) appSettings.GetValue("ExportRequiredFields", 0) == 1;
+                    appSettings.Close();
                 }
 
                 settingsRegKey.Close();

@@ -69,12 +69,13 @@ namespace SelviTix.Modeler.Core.Utilities
         /// </summary>
         public static IWorkspaceName GetWorkspaceName(string path)
         {
+            IGxCatalog gxCatalog = null;
             try
             {
                 // Create a Catalog
                 Type factoryType = Type.GetTypeFromProgID("esriCatalogUI.GxCatalog");
                 object catalog = Activator.CreateInstance(factoryType);
-                IGxCatalog gxCatalog = catalog as IGxCatalog;
+                gxCatalog = catalog as IGxCatalog;
 
                 // Get the object
                 int pathsLength;
@@ -107,13 +108,17 @@ namespace SelviTix.Modeler.Core.Utilities
                 // Get the name
                 IWorkspaceName wsName = gxDb.WorkspaceName;
 
-                // Release the comobj and return
-                Marshal.ReleaseComObject(gxCatalog);
                 return wsName;
             }
             catch (Exception)
             {
                 return null;
+            }
+            finally
+            {
+                // Release the comobj on every path
+                if (gxCatalog != null)
+                    Marshal.ReleaseComObject(gxCatalog);
             }
         }
 
