@@ -5,6 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Web;
 using System.Web.UI;
 
 namespace SelviTix.Modeler.Core.HTML
@@ -106,7 +107,7 @@ namespace SelviTix.Modeler.Core.HTML
                             {
                                 title = title + " (" + domain.Description.Value + ")";
                             }
-                            writer.Write(title);
+                            writer.Write(HttpUtility.HtmlEncode(title));
                         }
                     }
                 }
@@ -117,7 +118,7 @@ namespace SelviTix.Modeler.Core.HTML
                     {
                         using (writer.RenderTag(HtmlTextWriterTag.Div))
                         {
-                            writer.Write(String.Format("Type: {0}", domain.LongDescription));
+                            writer.Write(HttpUtility.HtmlEncode(String.Format("Type: {0}", domain.LongDescription)));
                         }
                     }
                 }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Web;
 using System.Web.UI;
 using SelviTix.Modeler.Core.Framework;
 using SelviTix.Modeler.Core.Representations;
@@ -107,9 +108,9 @@ namespace SelviTix.Modeler.Core.HTML
                     string page = "";
                     if (!String.IsNullOrEmpty(linkPage)) page = linkPage + ".html";
                     using (writer.RenderTag(HtmlTextWriterTag.A, HtmlTextWriterAttribute.Href.With(page + "#" + CreateID(linkprefix, value))))
-                    { writer.Write(value); }
+                    { writer.Write(HttpUtility.HtmlEncode(value)); }
                 }
-                else writer.Write(value);
+                else writer.Write(HttpUtility.HtmlEncode(value));
 
                 if (!String.IsNullOrEmpty(postLinkValue))
                 {

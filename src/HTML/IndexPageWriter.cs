@@ -2,6 +2,7 @@ using SelviTix.Modeler.Core.API;
 using SelviTix.Modeler.Core.Framework;
 using System.Collections.Generic;
 using System.Linq;
+using System.Web;
 using System.Web.UI;
 
 namespace SelviTix.Modeler.Core.HTML
@@ -27,7 +28,7 @@ namespace SelviTix.Modeler.Core.HTML
 
                     using (writer.RenderTag(HtmlTextWriterTag.Div, new KeyValuePair<HtmlTextWriterAttribute, string>(HtmlTextWriterAttribute.Class, "title-box-header")))
                     {
-                        using (writer.RenderTag(HtmlTextWriterTag.Div)) writer.Write($"Project {project.Name}");
+                        using (writer.RenderTag(HtmlTextWriterTag.Div)) writer.Write(HttpUtility.HtmlEncode($"Project {project.Name}"));
                     }
                     using (writer.RenderTag(HtmlTextWriterTag.Div, new KeyValuePair<HtmlTextWriterAttribute, string>(HtmlTextWriterAttribute.Class, "title-box-body")))
                     {
@@ -41,8 +42,8 @@ namespace SelviTix.Modeler.Core.HTML
                             type = projInf.Type;
                             description = projInf.Description;
                         }
-                        using (writer.RenderTag(HtmlTextWriterTag.Div)) writer.Write($"Type: {type}");
-                        using (writer.RenderTag(HtmlTextWriterTag.Div)) writer.Write($"Description: {description}");
+                        using (writer.RenderTag(HtmlTextWriterTag.Div)) writer.Write(HttpUtility.HtmlEncode($"Type: {type}"));
+                        using (writer.RenderTag(HtmlTextWriterTag.Div)) writer.Write(HttpUtility.HtmlEncode($"Description: {description}"));
                     }
                 }
                 // Empty paragraph used only as a spacer between the two boxes.

@@ -19,28 +19,27 @@ namespace SelviTix.Modeler.Core.HTML
             // Set before RenderBeginTag so the id lands on the H2 that follows.
             writer.AddAttribute(HtmlTextWriterAttribute.Id, "#tables");
             using (writer.RenderBeginTag(HtmlTextWriterTag.H2)) writer.Write("Tables");
-            // Grouping is case-insensitive, but the filters below use ==, so a dataset name
-            // differing only in case from the kept spelling gets no tables listed under it.
+            // Grouping and the filters below both ignore case, so tables whose dataset name
+            // differs only in case from the kept spelling are listed under it.
             foreach(string fds in featureDatasets)
             {
                 // write a header for the divider and navigation at the top of the page
-                using (writer.RenderBeginTag(HtmlTextWriterTag.H4))
+                using (writer.RenderTag(HtmlTextWriterTag.H4, HtmlTextWriterAttribute.Id.With($"{fds}tables")))
                 {
-                    writer.AddAttribute(HtmlTextWriterAttribute.Id, $"{fds}tables");
                     writer.Write(fds);
                 }
 
                 // create our one to one alpha links for returning
-                HTMLUtils.RenderAlphaLinks(writer, db.Tables.Where(w => w.FeatureDataset.Value == fds).Select(w => w.Name), $"fds-{fds}");
+                HTMLUtils.RenderAlphaLinks(writer, db.Tables.Where(w => string.Equals(w.FeatureDataset.Value, fds, System.StringComparison.InvariantCultureIgnoreCase)).Select(w => w.Name), $"fds-{fds}");
                 // A new writer per dataset resets the last-letter tracking, so each group starts
                 // its anchors afresh.
                 var tableWriter = new TableWriter();
-                foreach (var table in db.Tables.Where(w => w.FeatureDataset.Value == fds).OrderBy(w => w.Name))
+                foreach (var table in db.Tables.Where(w => string.Equals(w.FeatureDataset.Value, fds, System.StringComparison.InvariantCultureIgnoreCase)).OrderBy(w => w.Name))
                 {
                     tableWriter.AddTable(writer, db, supportsArcFM, table);
 
                 }
-                foreach (var table in db.Annotations.Where(w => w.FeatureDataset.Value == fds).OrderBy(w => w.Name))
+                foreach (var table in db.Annotations.Where(w => string.Equals(w.FeatureDataset.Value, fds, System.StringComparison.InvariantCultureIgnoreCase)).OrderBy(w => w.Name))
                 {
                     
                 }

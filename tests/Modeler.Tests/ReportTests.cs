@@ -46,6 +46,31 @@ namespace Modeler.Tests
             }
         }
 
+        [Fact]
+        public void HtmlReportWritesTextAsTextAndAnchorsTheDatasetHeadings()
+        {
+            using (var project = new StoreProject(Stores.Electric.Replace("Pole material", "Pole &lt;material&gt; &amp; finish")
+                .Replace(@"<field name=""NOTE""", @"<field name=""NOTE"" alias=""Notes &amp; Remarks""")))
+            {
+                string name = project.Name + " R&D";
+                Assert.Equal(0, Start.Run(out string output, "save-project", name, project.Gdb, ""));
+                try
+                {
+                    Assert.True(Start.Run(out output, "run", name, "HTML Report") == 0, output);
+                    string folder = Path.Combine(project.Folder, "out", name, "HTML Report");
+                    Assert.Contains("Project " + name.Replace("&", "&amp;"), Page(folder, "index.html"));
+                    Assert.Contains("Material (Pole &lt;material&gt; &amp; finish)", Page(folder, "domains.html"));
+                    string tables = Page(folder, "tables.html");
+                    Assert.Contains("<td>Notes &amp; Remarks</td>", tables);
+                    Assert.Matches(@"<h4 id=""Electrictables"">\s*Electric\s*</h4>", tables);
+                }
+                finally
+                {
+                    Start.Run(out _, "delete-project", name);
+                }
+            }
+        }
+
         private const string Anomalies = @"<geodatabase>
   <codedValueDomain name=""Material"" type=""String""><code value=""W"" name=""Wood""/><code value=""STEEL"" name=""Steel""/></codedValueDomain>
   <codedValueDomain name=""Unused"" type=""String""><code value=""A"" name=""Alpha""/></codedValueDomain>
