@@ -4,6 +4,7 @@ using SelviTix.Modeler.Core.Representations;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Web;
 using System.Web.UI;
 
 namespace SelviTix.Modeler.Core.Processors.Core
@@ -111,17 +112,14 @@ namespace SelviTix.Modeler.Core.Processors.Core
                 writer.RenderEndTag();
                 foreach (var owner in owners)
                 {
-                    writer.RenderBeginTag(HtmlTextWriterTag.H4);
-                    // The attribute is added after RenderBeginTag, so it is held for the next tag
-                    // rendered rather than the H4 itself.
+                    // The attribute is added before RenderBeginTag, so it lands on the H4 itself.
                     writer.AddAttribute(HtmlTextWriterAttribute.Id, owner + "tables");
+                    writer.RenderBeginTag(HtmlTextWriterTag.H4);
                     writer.Write(owner + " Tables");
                     writer.RenderEndTag();
 
-                    // The second OrderBy replaces the first instead of refining it. Tables end up
-                    // sorted by name, with type order surviving only among equal names through the
-                    // stable sort.
-                    foreach (TableRep currentTable in db.Tables.Where(w => w.Owner == owner).OrderBy(w => w.Type.Value).OrderBy(w => w.Name))
+                    // Tables are grouped by type, then sorted by name within each type.
+                    foreach (TableRep currentTable in db.Tables.Where(w => w.Owner == owner).OrderBy(w => w.Type.Value).ThenBy(w => w.Name))
                     {
                         writer.RenderBeginTag(HtmlTextWriterTag.P);
                         writer.RenderBeginTag(HtmlTextWriterTag.H4);
@@ -132,7 +130,7 @@ namespace SelviTix.Modeler.Core.Processors.Core
                         if (currentTable.LongDescription != "")
                         {
                             writer.RenderBeginTag(HtmlTextWriterTag.I);
-                            writer.Write(currentTable.LongDescription);
+                            writer.Write(HttpUtility.HtmlEncode(currentTable.LongDescription));
                             writer.RenderEndTag();
                             NewLine(writer);
                         }
@@ -251,7 +249,7 @@ namespace SelviTix.Modeler.Core.Processors.Core
                     writer.Write(currentDomain.Name);
                     writer.RenderEndTag();
                     writer.RenderBeginTag(HtmlTextWriterTag.I);
-                    writer.Write(currentDomain.LongDescription);
+                    writer.Write(HttpUtility.HtmlEncode(currentDomain.LongDescription));
                     writer.RenderEndTag();
                     NewLine(writer);
                     if (currentDomain.IsNew)
@@ -341,7 +339,7 @@ namespace SelviTix.Modeler.Core.Processors.Core
                 writer.AddAttribute(HtmlTextWriterAttribute.Href, "#" + value.Replace('/', '_').Replace(" ", ""));
                 writer.RenderBeginTag(HtmlTextWriterTag.A);
             }
-            writer.Write(value);
+            writer.Write(HttpUtility.HtmlEncode(value));
             if (link)
                 writer.RenderEndTag();
             writer.RenderEndTag();
