@@ -79,10 +79,11 @@ namespace Modeler.Tests
     <field name=""MATERIAL"" type=""String"" length=""2"" domain=""Material""/>
     <field name=""OWNER"" type=""String"" length=""20"" alias=""Owner""/>
     <field name=""TAG"" type=""String"" length=""5"" domain=""Empty""/>
+    <field name=""NOTE"" type=""String"" length=""50""/>
     <index name=""IX_SHAPE"" fields=""SHAPE""/>
     <row MATERIAL=""W"" OWNER=""City""/>
   </featureClass>
-  <featureClass name=""Tower"" shapeType=""Point""><field name=""OWNER"" type=""String"" alias=""Tower Owner""/></featureClass>
+  <featureClass name=""Tower"" shapeType=""Point""><field name=""OWNER"" type=""String"" alias=""Tower Owner""/><field name=""NOTE"" type=""String"" length=""10""/></featureClass>
   <featureClass name=""PoleAnno"" featureType=""Annotation"">
     <index name=""IX_SHAPE"" fields=""SHAPE""/>
     <annotation linkedClass=""Pole"">
@@ -108,7 +109,8 @@ namespace Modeler.Tests
                 Assert.Equal(new[] { "Tower" }, Workbooks.Column(wb, "Missing Spatial Indexes", "Table Name"));
                 Assert.Equal(new[] { "Missing", "Broken" }, Workbooks.Column(wb, "Invalid Anno Expressions", "Annotation Class"));
                 Assert.Equal(new[] { "Missing:COLOR" }, Workbooks.Rows(wb, "Invalid Fields in Anno Expressi").Select(w => w["Annotation Class"] + ":" + w["Field"]));
-                foreach (var none in new[] { "Domain Description Duplicates", "Inconsistent Field Values", "Field Domain Type Mismatch" })
+                Assert.Equal(new[] { "NOTE:Field has same name/alias but lengths: 50, 10" }, Workbooks.Rows(wb, "Inconsistent Field Values").Select(w => w["Field Name"] + ":" + w["Issue"]));
+                foreach (var none in new[] { "Domain Description Duplicates", "Field Domain Type Mismatch" })
                     Assert.Empty(Workbooks.Rows(wb, none));
             }
         }

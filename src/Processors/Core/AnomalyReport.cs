@@ -542,7 +542,7 @@ namespace SelviTix.Modeler.Core.Processors.Core
                 {
                     srRows.Add(new SpreadsheetRow() { RowType = SpreadsheetRowType.Error, Values = new object[] { fieldName.First().Field.Name, "Field has same name/alias but inconsistent types: " + String.Join(", ", distTypes.ToArray()) } });
                 }
-                else if (distTypes.First() == "TEXT")
+                else if (distTypes.First().ToUpper() == "TEXT")
                 {
                     if (fieldName.Select(w => w.Field.Length.Value).Distinct().Count() > 1)
                     {
