@@ -472,16 +472,16 @@ namespace SelviTix.Modeler.Core.Processors
                 logger.AddError("Missing domain " + domainForFieldModelNames + ", therefore not able to categorize field model names", null);
             }
 
-            // Collects every program on every table subtype, whatever its type, so each distinct
+            // Collects every validation rule program on every table subtype, so each distinct
             // ClassID gets its own Checked/Unchecked row on every subtype. These are deferred LINQ
             // queries and are walked again on each use.
-            var validationRules = db.Tables.SelectMany(w => w.Subtypes.SelectMany(x => x.Events.Programs));
+            var validationRules = db.Tables.SelectMany(w => w.Subtypes.SelectMany(x => x.Events.Programs)).Where(w => w.ProgramType == FMEventsRep.ProgramType.ValidationRule || w.ProgramType == FMEventsRep.ProgramType.FieldValidationRule);
             var validationRuleIDs = validationRules.Select(w => w.ClassID).Distinct();
 
 
             // This is the same gathering for field-level programs, across all fields and subtypes
             // of all tables.
-            var fieldValidationRules = db.Tables.SelectMany(w => w.Fields.SelectMany(x => x.SubtypeProperties.SelectMany(y => y.Events.Programs)));
+            var fieldValidationRules = db.Tables.SelectMany(w => w.Fields.SelectMany(x => x.SubtypeProperties.SelectMany(y => y.Events.Programs))).Where(w => w.ProgramType == FMEventsRep.ProgramType.ValidationRule || w.ProgramType == FMEventsRep.ProgramType.FieldValidationRule);
             var fieldValidationRuleIDs = fieldValidationRules.Select(w => w.ClassID).Distinct();
 
             List<OutputRecord> outputRecords = new List<OutputRecord>();

@@ -73,15 +73,17 @@ namespace Modeler.Tests
                 Assert.Contains(file, output);
 
                 // Every row whose value is not what a class without ArcFM properties shows.
+                var rows = Workbooks.Rows(Workbooks.Open(file), "Properties");
                 var defaults = new[] { "Visible:Yes", "Editable:Yes", "Allow NULL Values:Yes", "Allow Mass Attribute Update:No", "Reset After Create:No" };
                 Assert.Equal(new[] { "Inspection Default Primary Display Field:NOTE", "Inspection Default FeatureUpdate:Stamp Date", "Inspection Unassociated:INSPECTION",
                     "Pole Default Primary Display Field:MATERIAL", "Pole Unassociated:POLE\nSTRUCTURE", "Pole MATERIAL Unassociated:POLEMATERIAL",
                     "Pole Wood Primary Display Field:MATERIAL", "Pole Wood FeatureCreate:Set Defaults", "Pole MATERIAL Wood Allow NULL Values:No",
                     "Pole MATERIAL Wood Allow Mass Attribute Update:Yes", "Pole MATERIAL Wood Reset After Create:Yes", "Pole MATERIAL Wood Material Check:Checked",
                     "Pole HEIGHT Wood Visible:No", "Pole HEIGHT Wood Allow NULL Values:No" },
-                    Workbooks.Rows(Workbooks.Open(file), "Properties")
-                        .Where(w => w.ContainsKey("Value") && w["Value"] != "Unchecked" && !defaults.Contains(w["ArcFM Property"] + ":" + w["Value"]))
+                    rows.Where(w => w.ContainsKey("Value") && w["Value"] != "Unchecked" && !defaults.Contains(w["ArcFM Property"] + ":" + w["Value"]))
                         .Select(w => string.Join(" ", new[] { "Object", "Field Name", "Subtype Code", "ArcFM Property" }.Where(w.ContainsKey).Select(c => w[c])) + ":" + w["Value"]));
+                // Only validation rule programs get a Checked or Unchecked row.
+                Assert.Equal(new[] { "Material Check" }, rows.Where(w => w.ContainsKey("Value") && w["Value"].EndsWith("hecked")).Select(w => w["ArcFM Property"]).Distinct());
             }
         }
 
