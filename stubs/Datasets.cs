@@ -745,6 +745,15 @@ namespace ESRI.ArcGIS.Geodatabase
             return c.Name;
         }
 
+        /// <summary>A rule's edges must be edge classes and its junctions junction classes.</summary>
+        string Member(int id, bool edge)
+        {
+            var c = Store.FindClass(Member(id));
+            if ((c.FeatureType == esriFeatureType.esriFTSimpleEdge || c.FeatureType == esriFeatureType.esriFTComplexEdge) != edge)
+                throw StoreError.Com(c.Name + " is not " + (edge ? "an edge" : "a junction") + " class of the network " + Data.Name);
+            return c.Name;
+        }
+
         public IFeatureDataset FeatureDataset => _ws.Wrap(Store.FindDataset(Data.Dataset));
         public IEnumFeatureClass get_ClassesByType(esriFeatureType featureType) =>
             new EnumFeatureClass(MyClasses.Where(c => c.FeatureType == featureType).Select(c => (IFeatureClass)_ws.Wrap(c)));
@@ -803,18 +812,18 @@ namespace ESRI.ArcGIS.Geodatabase
                 case EdgeConnectivityRuleClass e:
                     var er = new EdgeRuleData
                     {
-                        FromClass = Member(e.FromEdgeClassID), FromSubtype = e.FromEdgeSubtypeCode,
-                        ToClass = Member(e.ToEdgeClassID), ToSubtype = e.ToEdgeSubtypeCode,
-                        DefaultClass = e.DefaultJunctionClassID < 0 ? null : Member(e.DefaultJunctionClassID), DefaultSubtype = e.DefaultJunctionSubtypeCode,
+                        FromClass = Member(e.FromEdgeClassID, true), FromSubtype = e.FromEdgeSubtypeCode,
+                        ToClass = Member(e.ToEdgeClassID, true), ToSubtype = e.ToEdgeSubtypeCode,
+                        DefaultClass = e.DefaultJunctionClassID < 0 ? null : Member(e.DefaultJunctionClassID, false), DefaultSubtype = e.DefaultJunctionSubtypeCode,
                     };
-                    for (int i = 0; i < e.JunctionCount; i++) er.Junctions.Add(new JunctionRef { Class = Member(e.get_JunctionClassID(i)), Subtype = e.get_JunctionSubtypeCode(i) });
+                    for (int i = 0; i < e.JunctionCount; i++) er.Junctions.Add(new JunctionRef { Class = Member(e.get_JunctionClassID(i), false), Subtype = e.get_JunctionSubtypeCode(i) });
                     Data.EdgeRules.Add(er);
                     e.Source = er;
                     break;
                 case JunctionConnectivityRuleClass j:
                     var jr = new JunctionRuleData
                     {
-                        EdgeClass = Member(j.EdgeClassID), EdgeSubtype = j.EdgeSubtypeCode, JunctionClass = Member(j.JunctionClassID), JunctionSubtype = j.JunctionSubtypeCode,
+                        EdgeClass = Member(j.EdgeClassID, true), EdgeSubtype = j.EdgeSubtypeCode, JunctionClass = Member(j.JunctionClassID, false), JunctionSubtype = j.JunctionSubtypeCode,
                         EdgeMin = j.EdgeMinimumCardinality, EdgeMax = j.EdgeMaximumCardinality,
                         JunctionMin = j.JunctionMinimumCardinality, JunctionMax = j.JunctionMaximumCardinality, Default = j.DefaultJunction,
                     };

@@ -72,6 +72,7 @@ namespace ESRI.ArcGIS.Geodatabase
         void StartEditing(bool withUndoRedo);
         void StartEditOperation();
         void StopEditOperation();
+        void AbortEditOperation();
         void StopEditing(bool saveEdits);
     }
     public interface ISQLSyntax { void ParseTableName(string fullName, out string dbName, out string ownerName, out string tableName); }

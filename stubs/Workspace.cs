@@ -33,7 +33,7 @@ namespace ESRI.ArcGIS.Geodatabase
         readonly string _path;
         readonly esriWorkspaceType _type;
         readonly Dictionary<object, object> _wrappers = new Dictionary<object, object>();
-        string _editSnapshot;
+        string _editSnapshot, _operationSnapshot;
         bool _editing;
 
         internal Workspace(Store store, string path, esriWorkspaceType type, string user)
@@ -304,7 +304,7 @@ namespace ESRI.ArcGIS.Geodatabase
         }
 
         // ---- edit sessions: changes are saved at once; stopping without saving restores the
-        // store as it was when editing started.
+        // store as it was when editing started, aborting an operation as it was when it started.
         public bool IsBeingEdited() => _editing;
         public void StartEditing(bool withUndoRedo)
         {
@@ -312,8 +312,19 @@ namespace ESRI.ArcGIS.Geodatabase
             _editing = true;
             _editSnapshot = Store.ToText();
         }
-        public void StartEditOperation() { if (!_editing) throw StoreError.Com("no edit session is open"); }
+        public void StartEditOperation()
+        {
+            if (!_editing) throw StoreError.Com("no edit session is open");
+            _operationSnapshot = Store.ToText();
+        }
         public void StopEditOperation() { if (!_editing) throw StoreError.Com("no edit session is open"); }
+        public void AbortEditOperation()
+        {
+            if (!_editing) throw StoreError.Com("no edit session is open");
+            Store.Load(_operationSnapshot);
+            _wrappers.Clear();
+            Store.Save();
+        }
         public void StopEditing(bool saveEdits)
         {
             if (!_editing) throw StoreError.Com("no edit session is open");
