@@ -548,12 +548,13 @@ namespace SelviTix.Modeler.Core.Processors
                 ISpatialReferenceFactory srf = new SpatialReferenceEnvironment();
                 ISpatialReference spatRef = null;
                 // A model spatial reference named "UNKNOWN", after trimming and ignoring case,
-                // gives an unknown coordinate system instead of one built from the ESRI string.
-                if (srep.Name.ToUpper().Trim() == "UNKNOWN")
+                // gives an unknown coordinate system instead of one built from the ESRI string. A
+                // missing one leaves the class without a spatial reference.
+                if (srep != null && srep.Name.ToUpper().Trim() == "UNKNOWN")
                 {
                     spatRef = new UnknownCoordinateSystem();
                 }
-                else
+                else if (srep != null)
                 {
                     int status;
                     srf.CreateESRISpatialReference(srep.SRInfo.Value, out spatRef, out status);
@@ -1533,7 +1534,7 @@ namespace SelviTix.Modeler.Core.Processors
         }
         /// <summary>
         /// A size of 0 or below turns the mask off but leaves MaskSize as it was. A positive size
-        /// changes only MaskSize and keeps the existing mask style.
+        /// turns on the halo mask at that size.
         /// </summary>
         private void UpdateHalo(IAnnotationClassExtension annoExt, IAnnotateLayerProperties layerProps, AnnoRep annoRep, AnnoClassRep annoClassRep)
         {
@@ -1554,6 +1555,7 @@ namespace SelviTix.Modeler.Core.Processors
             }
             else
             {
+                mask.MaskStyle = esriMaskStyle.esriMSHalo;
                 mask.MaskSize = haloSize;
             }
             //Replace the symbol in the symbol collection 
@@ -1600,7 +1602,8 @@ namespace SelviTix.Modeler.Core.Processors
                 ISpatialReferenceFactory srf = new SpatialReferenceEnvironment();
                 ISpatialReference spatRef = null;
                 int status;
-                srf.CreateESRISpatialReference(srep.SRInfo.Value, out spatRef, out status);
+                if (srep != null)
+                    srf.CreateESRISpatialReference(srep.SRInfo.Value, out spatRef, out status);
                 spatialReference = spatRef;
             }
             #region Generate Properties from list
@@ -1835,12 +1838,11 @@ namespace SelviTix.Modeler.Core.Processors
             IAnnotationClassExtension annoClassExt = (IAnnotationClassExtension)GetTable(annoRep.Name).Extension;
             ISymbolCollection2 anHorizontalSymbolColl = (ISymbolCollection2)annoClassExt.SymbolCollection;
             ISymbolIdentifier2 anHorizontalSymbolIdent = null;
-            // AddSymbol picks its own identifier. The label class below still uses the model's
-            // symbol ID, so that ID must match the symbol stored there.
+            // AddSymbol picks its own identifier, which the label class below must use.
             anHorizontalSymbolColl.AddSymbol(anHorizontalSymbol, name, out anHorizontalSymbolIdent);
 
             //Assign the symbol id to be used with the new label class 
-            anLabelEngineLayerProps.SymbolID = sid;
+            anLabelEngineLayerProps.SymbolID = anHorizontalSymbolIdent.ID;
 
             //Set the where clause of the annotation layer properties, and add it to the annotation layer properties collection 
             IAnnotateLayerPropertiesCollection2 anAnnoLayerPropColl2 = (IAnnotateLayerPropertiesCollection2)annoClassExt.AnnoProperties;
