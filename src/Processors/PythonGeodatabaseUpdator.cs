@@ -80,9 +80,8 @@ namespace SelviTix.Modeler.Core.Processors
         protected override void AddRangeDomain(string domainName, string domainType, double minValue, double maxValue, string domainDesc)
         {
             // Argument order here is name, description, type, min, max. The numbers are formatted
-            // with the current culture, so a comma decimal separator would split one value into
-            // two Python arguments.
-            _outputPython.AppendLine(string.Format("gdb.addRangeDomain({0},{1},{2},{3},{4})", domainName.Quote(), domainDesc.Quote(), domainType.Quote(), minValue, maxValue));
+            // with the invariant culture, so a decimal point is written whatever the machine's.
+            _outputPython.AppendLine(string.Format(System.Globalization.CultureInfo.InvariantCulture, "gdb.addRangeDomain({0},{1},{2},{3},{4})", domainName.Quote(), domainDesc.Quote(), domainType.Quote(), minValue, maxValue));
         }
 
         protected override void AddSubtype(string tableName, int subtypeCode, string description)
@@ -121,7 +120,7 @@ namespace SelviTix.Modeler.Core.Processors
         protected override void ChangeRangeDomain(string domainName, double minValue, double maxValue, string domainDesc)
         {
             // The description parameter is not written; only the bounds are changed.
-            _outputPython.AppendLine(string.Format("gdb.setRangeDomainValue({0},{1},{2})", domainName.Quote(), minValue, maxValue));
+            _outputPython.AppendLine(string.Format(System.Globalization.CultureInfo.InvariantCulture, "gdb.setRangeDomainValue({0},{1},{2})", domainName.Quote(), minValue, maxValue));
         }
 
         protected override void ChangeSubtypeDefaultValue(string tableName, string fieldName, IEnumerable<int> subtypes, string defaultValue)
@@ -162,7 +161,7 @@ namespace SelviTix.Modeler.Core.Processors
             // The literal True sits between the selection flag and the GlobalID field name, so
             // that parameter is always passed as true regardless of the model. ReferenceScale and
             // GlobalIDField are read through .Value with no check.
-            _outputPython.AppendLine(string.Format("gdb.createAnnotationFeatureClass({0}, {1}, {2}, {3}, {4}, {5}, {6}, {7}, True, {8}, {9}, {10})",
+            _outputPython.AppendLine(string.Format(System.Globalization.CultureInfo.InvariantCulture, "gdb.createAnnotationFeatureClass({0}, {1}, {2}, {3}, {4}, {5}, {6}, {7}, True, {8}, {9}, {10})",
                 annoRep.FeatureDataset.Quote(), annoRep.Name.Quote(), annoRep.Alias.Quote(), annoRep.SpatialReference.Escape().Quote(), 
                 annoRep.ReferenceScale.Value, annoRep.CreateWhenFeaturesAdded.PyBool(), annoRep.UpdateWhenShapeModified.PyBool(),
                 annoRep.RequireSymbolToBeSelected.PyBool(), annoRep.GlobalIDField.Value.Quote(), propList, classProps));
