@@ -242,7 +242,7 @@ namespace SelviTix.Modeler.Core.Processors
                         {
                             ChangeDomainDescription(domain.Name, domain.Description.Value);
                         }
-                        else if (domain.IsCodedValue.Value == false)
+                        if (domain.IsCodedValue.Value == false)
                         {
                             if (domain.MinValue.Changed || domain.MaxValue.Changed)
                             {
@@ -363,8 +363,9 @@ namespace SelviTix.Modeler.Core.Processors
                 }
                 else
                 {
-                    // Tables owned by another user are left untouched.
-                    if (!string.IsNullOrEmpty(table.Owner) && this._project.Owner.ToUpper() != table.Owner.ToUpper())
+                    // Tables owned by another user are left untouched; an empty project owner means
+                    // every table qualifies.
+                    if (!string.IsNullOrEmpty(table.Owner) && !string.IsNullOrEmpty(this._project.Owner) && this._project.Owner.ToUpper() != table.Owner.ToUpper())
                         continue;
 
                     if (table.IsGeodatabase.Value == false)
@@ -678,7 +679,9 @@ namespace SelviTix.Modeler.Core.Processors
 
                 if (relClass.IsNew == true)
                 {
-                    CreateRelationshipClass(relClass);
+                    // A new class that is also marked deleted is not created.
+                    if (!relClass.IsDeletedAnyWay)
+                        CreateRelationshipClass(relClass);
                 }
                 else
                 {
@@ -823,7 +826,7 @@ namespace SelviTix.Modeler.Core.Processors
                 }
                 else
                 {
-                    if (!string.IsNullOrEmpty(anno.Owner) && this._project.Owner.ToUpper() != anno.Owner.ToUpper())
+                    if (!string.IsNullOrEmpty(anno.Owner) && !string.IsNullOrEmpty(this._project.Owner) && this._project.Owner.ToUpper() != anno.Owner.ToUpper())
                         continue;
 
                     Console.WriteLine();
