@@ -132,31 +132,43 @@ namespace SelviTix.Modeler.Core.Processors
                 var workspace = (IWorkspaceEdit)((IDataset)geoNetwork).Workspace;
                 if (!(workspace is null) && workspace is IWorkspaceEdit)
                 {
-                    if (!workspace.IsBeingEdited())
+                    // An edit session the caller already has open is left open.
+                    var startedEditing = !workspace.IsBeingEdited();
+                    if (startedEditing)
                     {
                         workspace.StartEditing(true);
                     }
 
                     // Dropping and re-adding happen inside one edit operation, so both steps are
-                    // stopped and saved together by the calls below.
+                    // stopped and saved together by the calls below, or undone together on a failure.
                     workspace.StartEditOperation();
+                    try
+                    {
+                        logger.AddMessage(Properties.Resources.MSG_GN_DROPPINGRULES);
+                        //drop
+                        DropRules(geoNetwork);
+                        logger.AddMessage(Properties.Resources.MSG_GN_ADDINGEDGERULES);
 
-                    logger.AddMessage(Properties.Resources.MSG_GN_DROPPINGRULES);
-                    //drop
-                    DropRules(geoNetwork);
-                    logger.AddMessage(Properties.Resources.MSG_GN_ADDINGEDGERULES);
+                        //readd
+                        logger.SetMaximum(edgeRules.Count());
+                        AddEdgeRules(logger, geoNetwork, edgeRules, ocMappings);
 
-                    //readd
-                    logger.SetMaximum(edgeRules.Count());
-                    AddEdgeRules(logger, geoNetwork, edgeRules, ocMappings);
+                        logger.AddMessage(Properties.Resources.MSG_GN_ADDINGJUNCTIONRULES);
+                        logger.SetMaximum(edgeRules.Count());
+                        AddJunctionRules(logger, geoNetwork, juncRules, ocMappings);
 
-                    logger.AddMessage(Properties.Resources.MSG_GN_ADDINGJUNCTIONRULES);
-                    logger.SetMaximum(edgeRules.Count());
-                    AddJunctionRules(logger, geoNetwork, juncRules, ocMappings);
+                        workspace.StopEditOperation();
+                    }
+                    catch
+                    {
+                        workspace.AbortEditOperation();
+                        if (startedEditing)
+                            workspace.StopEditing(false);
+                        throw;
+                    }
 
-                    workspace.StopEditOperation();
-                    
-                    workspace.StopEditing(true);
+                    if (startedEditing)
+                        workspace.StopEditing(true);
                 }
             }
         }
