@@ -17,16 +17,16 @@ namespace SelviTix.Modeler.Core.Processors.Core
         {
             environment.Logger.AddMessage(Resources.MSG_ET_ENABLINGEDITORTRACKING);
             GeodatabaseUpdator updator = new GeodatabaseUpdator(dbRep, project, environment, environment.Logger);
-            // Any exception from enabling tracking is swallowed and reported only as Failure, so
-            // the logged message is the only trace.
+            // Any exception from enabling tracking is logged and reported as Failure.
             try
             {
                 // Tracking is enabled for the project owner's objects.
                 updator.EnableEditorTracking(project.Owner);
                 return ProcessorResult.Success;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                environment.Logger.AddError(Utils.GetExceptionMessage(ex), ex);
                 return ProcessorResult.Failure;
             }
         }
