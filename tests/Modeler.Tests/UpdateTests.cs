@@ -1,6 +1,8 @@
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using Xunit;
 
 namespace Modeler.Tests
@@ -105,6 +107,76 @@ namespace Modeler.Tests
                 var compile = Process.Start(new ProcessStartInfo("python3", "-m py_compile \"" + script + "\"") { UseShellExecute = false });
                 compile.WaitForExit();
                 Assert.Equal(0, compile.ExitCode);
+            }
+        }
+
+        [Fact]
+        public void UpdateFromASecondStoreTakesRangeLimitsHalosAndLabelClassSymbols()
+        {
+            string secondary = Stores.Electric.Replace(@"max=""200"" description=""Pole height""", @"max=""200.5"" description=""Pole height in feet""")
+                .Replace(@"<rangeDomain name=""Height""", @"<rangeDomain name=""Span"" type=""Double"" min=""0.5"" max=""10.5""/><rangeDomain name=""Height""")
+                .Replace(@"engine=""VBScript""/>", @"engine=""VBScript""/><symbol id=""3"" name=""Big"" font=""Courier"" size=""14""/><labelClass id=""1"" name=""Big"" symbol=""3"" expression=""[HEIGHT]""/>");
+            using (var project = new StoreProject(Stores.Electric.Replace(@"mask=""Halo"" maskSize=""1.5""", @"mask=""None""")))
+            using (var second = new StoreProject(secondary))
+            {
+                CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+                try
+                {
+                    Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+                    project.Run("Generate Python", "--mode", "UpdateDBFromDB", "--secondary", second.Name);
+                }
+                finally
+                {
+                    Thread.CurrentThread.CurrentCulture = culture;
+                }
+                string python = File.ReadAllText(Path.Combine(project.OutputFolder, "upgrade_python.py"));
+                Assert.Contains(@"gdb.addRangeDomain(""Span"","""",""Double"",0.5,10.5)", python);
+                Assert.Contains(@"gdb.setRangeDomainValue(""Height"",0,200.5)", python);
+
+                project.RunWithInput("y\n", "Update Database", "--mode", "UpdateDBFromDB", "--secondary", second.Name);
+                string store = project.StoreXml;
+                Assert.Contains(@"<rangeDomain name=""Height"" type=""Double"" description=""Pole height in feet"" min=""0"" max=""200.5""", store);
+                Assert.Contains(@"<symbol id=""0"" name=""Default"" font=""Arial"" size=""10"" color=""255,0,0"" mask=""Halo"" maskSize=""1.5""", store);
+                Assert.Contains(@"<symbol id=""1"" name=""Big"" font=""Courier"" size=""14""", store);
+                Assert.Contains(@"<labelClass id=""1"" name=""Big"" symbol=""1""", store);
+            }
+        }
+
+        [Fact]
+        public void UpdateWithoutAnOwnerTakesTheOwnedTablesAndAnnotationOfASecondStore()
+        {
+            string folder = Start.NewFolder(), sde = Path.Combine(folder, "gis.sde"), name = "Test " + System.Guid.NewGuid().ToString("N");
+            File.WriteAllText(Path.Combine(folder, "store.xml"), @"<geodatabase><table name=""GIS.Inspection"" alias=""Inspection Visits""><field name=""NOTE"" type=""String"" length=""200""/><field name=""POLEOID"" type=""Integer""/></table>"
+                + @"<featureClass name=""GIS.NoteAnno"" featureType=""Annotation""><annotation><symbol id=""0""/><labelClass expression=""[TEXTSTRING]""/></annotation></featureClass></geodatabase>");
+            File.WriteAllText(sde, "DBCLIENT=oracle\nINSTANCE=gis\nUSER=GIS\nSTORE=store.xml\n");
+            using (var project = new StoreProject(Stores.Electric))
+            {
+                try
+                {
+                    Assert.Equal(0, Start.Run(out _, "save-project", name, sde, "GIS"));
+                    project.RunWithInput("y\n", "Update Database", "--mode", "UpdateDBFromDB", "--secondary", name);
+                    Assert.Contains(@"<table name=""Inspection"" alias=""Inspection Visits""", project.StoreXml);
+                    Assert.Contains(@"<featureClass name=""NoteAnno""", project.StoreXml);
+                }
+                finally
+                {
+                    Start.Run(out _, "delete-project", name);
+                }
+            }
+        }
+
+        [Fact]
+        public void AFailedNetworkRuleLeavesTheRulesAsTheyWere()
+        {
+            using (var project = new StoreProject(Stores.Electric))
+            {
+                string model = project.ExportCopy();
+                Workbooks.Edit(model, "GN Edge Rules", "Geometric Network", null, ("Geometric Network", "ElecNet"),
+                    ("From Edge Feature Class", "PriOH"), ("To Edge Feature Class", "PriOH"), ("Junction Feature Class", "PriOH"));
+                Assert.NotEqual(0, Start.Run("y\n", out string output, "run", project.Name, "Update Database", "--mode", "UpdateDBFromSS", "--spreadsheet", model));
+                Assert.Contains("PriOH is not a junction class", output);
+                Assert.Contains(@"<junctionRule edgeClass=""PriOH""", project.StoreXml);
+                Assert.Contains(@"<edgeRule fromClass=""PriOH""", project.StoreXml);
             }
         }
     }
