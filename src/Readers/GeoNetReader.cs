@@ -189,14 +189,9 @@ namespace SelviTix.Modeler.Core.Readers
 
               IFeatureClass juncFC = null;
               int juncSubtype = 0;
-              // The other side of the rule is taken from whichever end does not match this class;
-              // if neither end matches, juncFC stays null and the rule is skipped.
-              if (edgeRule.ToEdgeClassID == fc.FeatureClassID) //junction before edge (ex: from manhole to mainline)
-              {
-                juncFC = featureClassContainer.get_ClassByID(edgeRule.FromEdgeClassID);
-                juncSubtype = edgeRule.FromEdgeSubtypeCode;
-              }
-              else if (edgeRule.FromEdgeClassID == fc.FeatureClassID) //junction after edge (ex: from service point to mainline)
+              // The rule is kept only where this class and subtype are its "from" end, so a rule
+              // between two edge classes is read once; elsewhere juncFC stays null and it is skipped.
+              if (edgeRule.FromEdgeClassID == fc.FeatureClassID && edgeRule.FromEdgeSubtypeCode == subtype) //junction after edge (ex: from service point to mainline)
               {
                 juncFC = featureClassContainer.get_ClassByID(edgeRule.ToEdgeClassID);
                 juncSubtype = edgeRule.ToEdgeSubtypeCode;
@@ -207,7 +202,7 @@ namespace SelviTix.Modeler.Core.Readers
               {
                 string juncFCName = Utils.UnqualifyName((IDataset)juncFC);
                 // The current class and subtype fill the "from" slots and the other end fills the
-                // "to" slots, whichever side this class was on in the rule.
+                // "to" slots.
                 AddJunctionFeatureClassforEdgeRule(edgeRule, featureClassContainer, gnName, edgeFCName, subtype, juncFCName, juncSubtype, ruleList);
               }
             }

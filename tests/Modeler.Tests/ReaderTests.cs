@@ -1,5 +1,8 @@
 using System.IO;
 using System.Linq;
+using ESRI.ArcGIS.Geodatabase;
+using SelviTix.Modeler.Core.Readers;
+using SelviTix.Modeler.Core.Utilities;
 using Xunit;
 
 namespace Modeler.Tests
@@ -66,6 +69,21 @@ namespace Modeler.Tests
                 var junctionRule = db.GNJunctionRules.Single();
                 Assert.Equal(("ElecNet", "Pole", 1, "PriOH"), (junctionRule.GeometricNetwork, junctionRule.JunctionFeatureClass, junctionRule.JunctionSubtypeCode, junctionRule.EdgeFeatureClass));
                 Assert.Equal((0, 4, 0, 1, true), (junctionRule.MinE.Value, junctionRule.MaxE.Value, junctionRule.MinJ.Value, junctionRule.MaxJ.Value, junctionRule.Default.Value));
+            }
+        }
+
+        [Fact]
+        public void EdgeRuleBetweenTwoEdgeClassesIsReadOnceFromItsFromEnd()
+        {
+            var store = new StoreProject(Stores.Electric.Replace(@"toClass=""PriOH""", @"toClass=""PriUG""")
+                .Replace(@"<class name=""PriOH""/>", @"<class name=""PriOH""/><class name=""PriUG""/>")
+                .Replace(@"<featureClass name=""PriOH""", @"<featureClass name=""PriUG"" shapeType=""Polyline"" featureType=""SimpleEdge""/><featureClass name=""PriOH"""));
+            using (store)
+            {
+                var fds = ((IFeatureWorkspace)GDBUtils.GetWorkspace2(store.Gdb)).OpenFeatureDataset("Electric");
+                var rules = GeoNetReader.GetEdgeRules(((INetworkCollection)fds).get_GeometricNetwork(0));
+                Assert.Equal(new[] { "PriOH 0/PriUG 0 via Pole 1" },
+                    rules.Select(w => w.FromEdgeFeatureClass + " " + w.FromEdgeSubtypeCode + "/" + w.ToEdgeFeatureClass + " " + w.ToEdgeSubtypeCode + " via " + w.JunctionFeatureClass + " " + w.JunctionSubtypeCode));
             }
         }
     }
