@@ -1,4 +1,4 @@
-using SelviTix.Modeler.Core.Representations.FMEventsRep;
+using static SelviTix.Modeler.Core.Representations.FMEventsRep;
 
 namespace SelviTix.Modeler.Core.Mappings
 {
