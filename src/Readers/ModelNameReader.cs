@@ -50,10 +50,10 @@ namespace SelviTix.Modeler.Core.Readers
                             // Each NAME sets the field that the MODELNAME siblings after it belong
                             // to, so document order matters; a MODELNAME before any NAME is
                             // skipped because fieldName is still empty.
-                            foreach (var modelField in modelFields.Nodes())
+                            foreach (var modelField in modelFields.Elements())
                             {
-                                // The casts assume every child of FIELDNAMES is an element; a
-                                // comment or text node there throws InvalidCastException.
+                                // Only element children are walked, so a comment or processing
+                                // instruction in FIELDNAMES is passed over.
                                 if (((XElement)modelField).Name.LocalName == "NAME")
                                 {
                                     fieldName = ((XElement)modelField).Value;
