@@ -75,15 +75,13 @@ namespace SelviTix.Modeler.Core.Representations
             IEnumerable<string> badDestTables = Relationships.Where(w => !w.IsDeletedAnyWay).Select(w => w.DestinationTable.Value.ToUpper()).Except(Tables.Where(w => !w.IsDeletedAnyWay).Select(w => w.Name.ToUpper()));
             foreach (string badOriginTable in badOriginTables)
             {
-                // This also reports deleted relationships whose origin name matches a bad name,
-                // because this lookup does not filter IsDeletedAnyWay.
-                IEnumerable<RelationshipClassRep> badReps = Relationships.Where(w => w.OriginTable.Value.ToUpper() == badOriginTable);
+                IEnumerable<RelationshipClassRep> badReps = Relationships.Where(w => !w.IsDeletedAnyWay && w.OriginTable.Value.ToUpper() == badOriginTable);
                 foreach (RelationshipClassRep rep in badReps)
                     errors.Add(string.Format("Origin table {0} in relatioship {1} does not exist", rep.OriginTable, rep.Name));
             }
             foreach (string badDestTable in badDestTables)
             {
-                IEnumerable<RelationshipClassRep> badReps = Relationships.Where(w => w.DestinationTable.Value.ToUpper() == badDestTable);
+                IEnumerable<RelationshipClassRep> badReps = Relationships.Where(w => !w.IsDeletedAnyWay && w.DestinationTable.Value.ToUpper() == badDestTable);
                 foreach (RelationshipClassRep rep in badReps)
                     if (Annotations.Where(w => !w.IsDeletedAnyWay).Count(w => w.Name.ToUpper() == rep.DestinationTable.Value.ToUpper()) == 0)
                     errors.Add(string.Format("Destination table {0} in relatioship {1} does not exist", rep.DestinationTable, rep.Name));
