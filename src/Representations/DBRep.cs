@@ -87,17 +87,17 @@ namespace SelviTix.Modeler.Core.Representations
                     errors.Add(string.Format("Destination table {0} in relatioship {1} does not exist", rep.DestinationTable, rep.Name));
             }
             
-            // The key check applies only when the table exists. A missing table is already
-            // reported above.
+            // The key check applies only to live relationships whose table exists and is not
+            // deleted. A missing table is already reported above.
             IEnumerable<RelationshipClassRep> badOriginKeyReps = Relationships.Where(
-                w => Tables.Count(p => p.Name.ToUpper() == w.OriginTable.Value.ToUpper()) > 0 &&
-                Tables.First(p => p.Name.ToUpper() == w.OriginTable.Value.ToUpper()).AllFields.Count(q => q.Name.ToUpper() == w.OriginPrimaryKey.Value.ToUpper()) == 0);
+                w => !w.IsDeletedAnyWay && Tables.Count(p => !p.IsDeletedAnyWay && p.Name.ToUpper() == w.OriginTable.Value.ToUpper()) > 0 &&
+                Tables.First(p => !p.IsDeletedAnyWay && p.Name.ToUpper() == w.OriginTable.Value.ToUpper()).AllFields.Count(q => q.Name.ToUpper() == w.OriginPrimaryKey.Value.ToUpper()) == 0);
             foreach (RelationshipClassRep rep in badOriginKeyReps)
                 errors.Add(string.Format("Origin table {0} in relationship {1} does not contain origin primary key field {2}",
                     rep.OriginTable, rep.Name, rep.OriginPrimaryKey));
             IEnumerable<RelationshipClassRep> badDestKeyReps = Relationships.Where(
-                w => Tables.Count(p => p.Name.ToUpper() == w.DestinationTable.Value.ToUpper()) > 0 &&
-                Tables.First(p => p.Name.ToUpper() == w.DestinationTable.Value.ToUpper()).AllFields.Count(q => q.Name.ToUpper() == w.OriginForeignKey.Value.ToUpper()) == 0);
+                w => !w.IsDeletedAnyWay && Tables.Count(p => !p.IsDeletedAnyWay && p.Name.ToUpper() == w.DestinationTable.Value.ToUpper()) > 0 &&
+                Tables.First(p => !p.IsDeletedAnyWay && p.Name.ToUpper() == w.DestinationTable.Value.ToUpper()).AllFields.Count(q => q.Name.ToUpper() == w.OriginForeignKey.Value.ToUpper()) == 0);
             foreach (RelationshipClassRep rep in badDestKeyReps)
                 errors.Add(string.Format("Destination table {0} in relationship {1} does not contain origin foreign key field {2}",
                     rep.DestinationTable, rep.Name, rep.OriginForeignKey));
