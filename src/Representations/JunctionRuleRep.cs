@@ -60,13 +60,12 @@ namespace SelviTix.Modeler.Core.Representations
     public class JunctionRuleRep : MetadataRep<string>
     {
         /// <summary>
-        /// The key is the plain concatenation of all five parts with no separator. For example,
-        /// subtype codes 1 and 12 with the same names give "...A1" + "12" and "...A11" + "2", and
-        /// both spell the same text.
+        /// The key joins all five parts with "|", so rules such as class Pole1 subtype 0 and class
+        /// Pole subtype 10 keep keys of their own.
         /// </summary>
         public JunctionRuleRep(string gn, string junctionFC, int junctionST, 
                                string edgeFC, int edgeST) : 
-                          base(gn + junctionFC + junctionST.ToString() + edgeFC + edgeST.ToString())
+                          base(gn + "|" + junctionFC + "|" + junctionST.ToString() + "|" + edgeFC + "|" + edgeST.ToString())
         {
             this.JunctionFeatureClass = junctionFC;
             this.JunctionSubtypeCode = junctionST;
