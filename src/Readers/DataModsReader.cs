@@ -1384,7 +1384,7 @@ namespace SelviTix.Modeler.Core.Readers
 					if (row == null) continue;
 					SSFieldProgramRow r = SSFieldPrograms.ReadRow(row);
 
-					if (string.IsNullOrEmpty(r.TableName) ||
+					if (r == null || string.IsNullOrEmpty(r.TableName) ||
 						string.IsNullOrEmpty(r.ProgramType) ||
 						string.IsNullOrEmpty(r.ProgramName))
 						continue;

@@ -402,10 +402,8 @@ namespace SelviTix.Modeler.Core.SSSchema
                 var programType = Utils.GetCellValue(row, PROGRAMTYPE, false);
                 var programName = Utils.GetCellValue(row, PROGRAMNAME, false);
 
-                // A row needs a subtype code, table, program type and program name; the field name
-                // is not checked, so a row with an empty field name still yields a row object with
-                // that empty name.
-                if (!string.IsNullOrEmpty(subtypeCode) && !string.IsNullOrEmpty(tableName) && !string.IsNullOrEmpty(programType) && !string.IsNullOrEmpty(programName))
+                // A row needs a subtype code, table, field name, program type and program name.
+                if (!string.IsNullOrEmpty(subtypeCode) && !string.IsNullOrEmpty(tableName) && !string.IsNullOrEmpty(fieldName) && !string.IsNullOrEmpty(programType) && !string.IsNullOrEmpty(programName))
                 {
                     // A blank or "Default" subtype never reaches here, since the guard above
                     // already rejects an empty code; only the literal "Default" is mapped to -1,
