@@ -1332,7 +1332,7 @@ namespace SelviTix.Modeler.Core.Readers
 					if (row == null) continue;
 					SSTableProgramRow r = SSTablePrograms.ReadRow(row);
 
-					if (string.IsNullOrEmpty(r.TableName) || string.IsNullOrEmpty(r.ProgramType) || string.IsNullOrEmpty(r.ProgramName))
+					if (r == null || string.IsNullOrEmpty(r.TableName) || string.IsNullOrEmpty(r.ProgramType) || string.IsNullOrEmpty(r.ProgramName))
 						continue;
 
 					if (!list.ContainsKey(r.TableName)) list[r.TableName] = new Dictionary<int, List<ProgramRep>>();
