@@ -33,8 +33,7 @@ namespace SelviTix.Modeler.Core.Representations
         {
             if (!(obj is ProgramRepKey)) return false;
             ProgramRepKey other = (ProgramRepKey) obj;
-            if (other.ProgramType == this.ProgramType &&
-                (other.ProgramName == this.ProgramName || other.ClassID == this.ClassID))
+            if (Equals(other))
                 return true;
             return false;
         }
@@ -47,7 +46,7 @@ namespace SelviTix.Modeler.Core.Representations
         /// <summary>
         /// The typed Equals requires a matching non-empty class ID, or an equal program name when
         /// either class ID is empty, or an equal class ID when either name is empty. The object
-        /// overload accepts any equal name or equal class ID.
+        /// overload hands on to it.
         /// </summary>
         public bool Equals(ProgramRepKey other)
         {
