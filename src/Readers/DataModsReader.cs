@@ -428,7 +428,7 @@ namespace SelviTix.Modeler.Core.Readers
 					}
 
 					// handle duplicated
-					if (!processedAnnoTables.Contains(name))
+					if (!processedAnnoTables.Contains(name, StringComparer.OrdinalIgnoreCase))
 					{
 						processedAnnoTables.Add(name);
 						annoClasses.Add(name.ToUpper(), new List<string>());
