@@ -128,14 +128,14 @@ namespace SelviTix.Modeler.Core.Representations
         {
             // The query is lazy, so the added names in the next block cannot affect this set; it
             // only holds names that were already kept.
-            var d = this._modelNames.Select(w => w.Name).Except(modelNames);
-            foreach (var deletedModelName in d)
+            var deletedModelNames = this._modelNames.Select(w => w.Name).Except(modelNames);
+            foreach (var deletedModelName in deletedModelNames)
             {
                 this._modelNames.First(w => w.Name == deletedModelName).IsMissingFromTarget = true;
             }
 
-            var a = modelNames.Except(this._modelNames.Select(w => w.Name));
-            foreach (var addedModelName in a)
+            var addedModelNames = modelNames.Except(this._modelNames.Select(w => w.Name));
+            foreach (var addedModelName in addedModelNames)
             {
                 this._modelNames.Add(new ModelNameRep(addedModelName)
                                      {
