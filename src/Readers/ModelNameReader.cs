@@ -54,13 +54,13 @@ namespace SelviTix.Modeler.Core.Readers
                             {
                                 // Only element children are walked, so a comment or processing
                                 // instruction in FIELDNAMES is passed over.
-                                if (((XElement)modelField).Name.LocalName == "NAME")
+                                if (modelField.Name.LocalName == "NAME")
                                 {
-                                    fieldName = ((XElement)modelField).Value;
+                                    fieldName = modelField.Value;
                                 }
 
-                                if (((XElement)modelField).Name.LocalName == "MODELNAME" && fieldName != ""
-                                    && !string.IsNullOrEmpty(((XElement)modelField).Value))
+                                if (modelField.Name.LocalName == "MODELNAME" && fieldName != ""
+                                    && !string.IsNullOrEmpty(modelField.Value))
                                 {
                                     var fld = tab.Fields.FirstOrDefault(w => w.Name.ToUpper() == fieldName.ToUpper());
                                     if (fld != null)
@@ -73,7 +73,7 @@ namespace SelviTix.Modeler.Core.Readers
                                             fieldValues.Add(fld.Name, new List<string>());
                                         }
 
-                                        fieldValues[fld.Name].Add(((XElement)modelField).Value);
+                                        fieldValues[fld.Name].Add(modelField.Value);
                                     }
                                     else { continue; }                                    
                                 }
