@@ -68,7 +68,7 @@ namespace SelviTix.Modeler.Core.Readers
 			{
 				// Collects each unknown table once, in upper case, so a single warning lists them
 				// all instead of one warning per row.
-				List<string> tablesMissingSymbols = new List<string>();
+				List<string> missingTables = new List<string>();
 				for (int i = 1; i <= sheet.LastRowNum; i++)
 				{
 					// read
@@ -86,9 +86,9 @@ namespace SelviTix.Modeler.Core.Readers
 					BaseTableRep tableRep = db.AllTablesAndAnnos.FirstOrDefault(w => w.Name.ToUpper() == table.ToUpper());
 					if (tableRep == null)
 					{
-						if (!tablesMissingSymbols.Contains(table.ToUpper()))
+						if (!missingTables.Contains(table.ToUpper()))
 						{
-							tablesMissingSymbols.Add(table.ToUpper());
+							missingTables.Add(table.ToUpper());
 						}
 						continue;
 					}
@@ -124,9 +124,9 @@ namespace SelviTix.Modeler.Core.Readers
 						indexRep.IsUnique.UpdateValue(isValid, isUnique.Value);
 				}
 
-				if (tablesMissingSymbols.Count > 0)
+				if (missingTables.Count > 0)
 				{
-					logger.AddWarning(string.Format(Resources.ERR_SS_FIELDS_TABLE_NOTFOUND, string.Join(", ", tablesMissingSymbols.ToArray())));
+					logger.AddWarning(string.Format(Resources.ERR_SS_FIELDS_TABLE_NOTFOUND, string.Join(", ", missingTables.ToArray())));
 				}
 
 				// get features not coming or that should be deleted
@@ -453,7 +453,7 @@ namespace SelviTix.Modeler.Core.Readers
 
 				// fields
 				ISheet fieldSheet = workbook.GetSheet(new SSFields().SheetName);
-				List<string> tablesMissingSymbols = new List<string>();
+				List<string> missingTables = new List<string>();
 				for (int i = 1; i <= fieldSheet.LastRowNum; i++)
 				{
 					IRow row = fieldSheet.GetRow(i);
@@ -488,9 +488,9 @@ namespace SelviTix.Modeler.Core.Readers
 						// delete. Other rows for unknown tables are skipped without a warning.
 						if (Utils.IsMarkedForDelete(row))
 						{
-							if (!tablesMissingSymbols.Contains(tableName.ToUpper()))
+							if (!missingTables.Contains(tableName.ToUpper()))
 							{
-								tablesMissingSymbols.Add(tableName.ToUpper());
+								missingTables.Add(tableName.ToUpper());
 							}
 						}
 						continue;
@@ -583,9 +583,9 @@ namespace SelviTix.Modeler.Core.Readers
 
 				// now read deletions
 				// added handling for fields for tables not present
-				if (tablesMissingSymbols.Count > 0)
+				if (missingTables.Count > 0)
 				{
-					logger.AddWarning(string.Format(Resources.ERR_SS_FIELDS_TABLE_NOTFOUND, string.Join(", ", tablesMissingSymbols.ToArray())));
+					logger.AddWarning(string.Format(Resources.ERR_SS_FIELDS_TABLE_NOTFOUND, string.Join(", ", missingTables.ToArray())));
 				}
 
 				// Each key comes from a table or annotation that was read, so the lookup is
