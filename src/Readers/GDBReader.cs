@@ -99,7 +99,7 @@ namespace SelviTix.Modeler.Core.Readers
                         }
                         else
                         {
-                            RelationshipClassRep relRep = LoadRelationshipClass(ref relationClasses, baseRead, (IRelationshipClass)relClass, "");
+                            RelationshipClassRep relRep = LoadRelationshipClass(ref relationClasses, baseRead, relClass, "");
                             if (relRep != null)
                                 relReadNames.Add(relRep.Name.ToUpper());
                             if (readArcFMProperties && relRep != null)
@@ -220,13 +220,13 @@ namespace SelviTix.Modeler.Core.Readers
                                 }
                                 else
                                 {
-                                    TableRep tableRep = LoadObjectClass(db, logger, ref tables, baseRead, (IObjectClass)c, unqualifiedName);
+                                    TableRep tableRep = LoadObjectClass(db, logger, ref tables, baseRead, c, unqualifiedName);
                                     if (tableRep != null)
                                         tableReadNames.Add(tableRep.Name.ToUpper());
                                     if (readArcFMProperties && tableRep != null)
                                     {
                                         logger.AddDebug("Reading ArcFM Properties for: " + tableRep.Name);
-                                        ReadArcFMProperties(db, (IObjectClass)c, baseRead, tableRep);
+                                        ReadArcFMProperties(db, c, baseRead, tableRep);
                                         logger.AddDebug("Reading ArcFM Model Names for: " + tableRep.Name);
                                         ReadModelNames(db, c, baseRead, tableRep);
                                         logger.AddDebug("Finished ArcFM Model Names");
@@ -470,7 +470,7 @@ namespace SelviTix.Modeler.Core.Readers
                             TableRep table = tables.FirstOrDefault(w => w.Name.ToUpper() == codetails.dsName.ToUpper());
                             if (table != null)
                             {
-                                ReadArcFMProperties(db, (IObjectClass)c, baseRead, table);
+                                ReadArcFMProperties(db, c, baseRead, table);
                                 ReadModelNames(db, c, baseRead, table);
                             }
                         }
@@ -967,7 +967,7 @@ namespace SelviTix.Modeler.Core.Readers
 
         private static TableRep LoadObjectClass(DBRep db, ILogger logger, ref List<TableRep> tables, bool baseRead, IObjectClass oc, string fds)
         {
-            IClass bClass = (IClass)oc;
+            IClass bClass = oc;
             string objectOwner;
             var name = UnqualifyName((IDataset)oc, out objectOwner);
 

@@ -224,7 +224,7 @@ namespace SelviTix.Modeler.Core.Readers
     private static void AddJunctionFeatureClassforEdgeRule(IEdgeConnectivityRule edgeConnectivityRule, ILogger logger, Dictionary<int, string> idMappings, string gnName, string fromEdgeFC, int fromEdgeST, string toEdgeFC, int toEdgeST, List<EdgeRuleRep> ruleList)
     {
       //Save the associated junction fc and subtype
-      for (int i = 0; i < (int)edgeConnectivityRule.JunctionCount; i++)
+      for (int i = 0; i < edgeConnectivityRule.JunctionCount; i++)
       {
         if (!idMappings.ContainsKey(edgeConnectivityRule.get_JunctionClassID(i)))
         {
@@ -247,7 +247,7 @@ namespace SelviTix.Modeler.Core.Readers
     private static void AddJunctionFeatureClassforEdgeRule(IEdgeConnectivityRule edgeConnectivityRule, IFeatureClassContainer featureClassContainer, string gnName, string fromEdgeFC, int fromEdgeST, string toEdgeFC, int toEdgeST, List<EdgeRuleRep> ruleList)
     {
       //Save the associated junction fc and subtype
-      for (int i = 0; i < (int)edgeConnectivityRule.JunctionCount; i++)
+      for (int i = 0; i < edgeConnectivityRule.JunctionCount; i++)
       {
         var junctionFC = featureClassContainer.get_ClassByID(edgeConnectivityRule.get_JunctionClassID(i));
         string junctionFCName = Utils.UnqualifyName((IDataset)junctionFC);
