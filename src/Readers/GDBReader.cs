@@ -330,9 +330,9 @@ namespace SelviTix.Modeler.Core.Readers
 
         }
         /// <summary>
-        /// Must hold the same upper-case ids as the ARCFM_EXTCLSID constants below.
+        /// The ArcFM class extension ids; upper-case, as the lookup upper-cases the id it compares.
         /// </summary>
-        private static string[] ArcFMClassIDs = new string[] { "{91BC9A23-B210-4EE5-B524-93BCD640E58D}", "{BF77404C-E8B3-4EE8-9456-BCA121416675}", "{27E88E1C-9598-49C3-9B48-08FB5F5836B2}", "{5A8B04E3-05FB-422F-9628-5230C819D3C8}" };
+        private static string[] ArcFMClassIDs = new string[] { ARCFM_EXTCLSID_SIMPLEJUNCTION, ARCFM_EXTCLSID_EXT, ARCFM_EXTCLSID_COMPLEXEDGE, ARCFM_EXTCLSID_INSETS };
 
         private const string ARCFM_EXTCLSID_SIMPLEJUNCTION = "{91BC9A23-B210-4EE5-B524-93BCD640E58D}",
                                 ARCFM_EXTCLSID_EXT = "{BF77404C-E8B3-4EE8-9456-BCA121416675}",
