@@ -197,7 +197,6 @@ namespace SelviTix.Modeler.Core.Readers
                 juncSubtype = edgeRule.ToEdgeSubtypeCode;
               }
 
-              string edgeFCNameTmp = Utils.UnqualifyName((IDataset)fc);
               if (juncFC != null)
               {
                 string juncFCName = Utils.UnqualifyName((IDataset)juncFC);

@@ -39,7 +39,6 @@ namespace SelviTix.Modeler.Core.SSSchema
         /// </summary>
         public bool ShowColumn(ExportType exportType, string columnName)
         {
-            var collection = new List<SSColumnInfo>();
             // FlattenHierarchy makes constants declared on base classes count as columns of the
             // derived sheet too.
             FieldInfo[] fields = GetType().GetFields(BindingFlags.Static
