@@ -199,7 +199,7 @@ namespace SelviTix.Modeler.Core.Processors
                         if (domain.IsCodedValue.Value == true)
                             AddCodedValueDomain(domain);
                         else
-                            AddRangeDomain(domain.Name, domain.Type.Value, (double)domain.MinValue.Value.Value, (double)domain.MaxValue.Value.Value, domain.Description.Value);
+                            AddRangeDomain(domain.Name, domain.Type.Value, domain.MinValue.Value.Value, domain.MaxValue.Value.Value, domain.Description.Value);
 
                         recreateValues = true;
                     }
@@ -229,7 +229,7 @@ namespace SelviTix.Modeler.Core.Processors
                             if (domain.IsCodedValue.Value == true)
                                 AddCodedValueDomain(domain);
                             else
-                                AddRangeDomain(domain.Name, domain.Type.Value, (double)domain.MinValue.Value.Value, (double)domain.MaxValue.Value.Value, domain.Description.Value);
+                                AddRangeDomain(domain.Name, domain.Type.Value, domain.MinValue.Value.Value, domain.MaxValue.Value.Value, domain.Description.Value);
 
 
                             recreateValues = true;
@@ -246,7 +246,7 @@ namespace SelviTix.Modeler.Core.Processors
                         {
                             if (domain.MinValue.Changed || domain.MaxValue.Changed)
                             {
-                                ChangeRangeDomain(domain.Name, (double)domain.MinValue.Value.Value, (double)domain.MaxValue.Value.Value, domain.Description.Value);
+                                ChangeRangeDomain(domain.Name, domain.MinValue.Value.Value, domain.MaxValue.Value.Value, domain.Description.Value);
                             }
                         }
 
@@ -619,7 +619,7 @@ namespace SelviTix.Modeler.Core.Processors
                     currDomain.DeleteCode(d);
                 }
                 IWorkspaceDomains2 doms = (IWorkspaceDomains2)ws;
-                (doms as IWorkspaceDomains2).AlterDomain(domain);
+                doms.AlterDomain(domain);
 
             }
         }
