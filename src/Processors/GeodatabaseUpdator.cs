@@ -126,8 +126,7 @@ namespace SelviTix.Modeler.Core.Processors
         {
             if (table.Fields.FindField(name) > -1)
             {
-                IField fld = table.Fields.get_Field(table.Fields.FindField(name));
-                return fld;
+                return table.Fields.get_Field(table.Fields.FindField(name));
             }
             return null;
         }
@@ -521,7 +520,7 @@ namespace SelviTix.Modeler.Core.Processors
             UID oid = new UIDClass();
             oid.Value = "esriGeoDatabase.Feature";
             IObjectClassDescription objDesc = new FeatureClassDescription();
-            IFields flds = flds = objDesc.RequiredFields; 
+            IFields flds = objDesc.RequiredFields; 
             IFieldsEdit fieldsEdit = (IFieldsEdit)flds;
             string defaultShapeField = "";
             ISpatialReference sr = null;
