@@ -548,12 +548,12 @@ namespace SelviTix.Modeler.Core.Processors
                                 // Groups subtype codes by domain name so each distinct domain
                                 // takes one call. For example, codes 1 and 2 with domain A and
                                 // code 3 with domain B make two calls: A for {1,2} and B for {3}.
-                                var defaultNotnullGroups = (from w in domainToSubtypes
+                                var domainGroups = (from w in domainToSubtypes
                                                             group w by w.Value
-                                                           into gByDefault select gByDefault);
-                                if (defaultNotnullGroups.Count() > 0)
+                                                           into gByDomain select gByDomain);
+                                if (domainGroups.Count() > 0)
                                 {
-                                    foreach (var f in defaultNotnullGroups)
+                                    foreach (var f in domainGroups)
                                     {
                                         // Only the domain is applied (domainChange true,
                                         // defaultChange false); defaults follow in their own
@@ -566,8 +566,8 @@ namespace SelviTix.Modeler.Core.Processors
                                 // domains above.
                                 var defaultValGroups = (from w in demainDefaultToSubtypes
                                                         group w by w.Value
-                                                       into gByDomain
-                                                        select gByDomain);
+                                                       into gByDefault
+                                                        select gByDefault);
 
                                 if (defaultValGroups.Count() > 0)
                                 {
