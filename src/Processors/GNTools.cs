@@ -93,36 +93,36 @@ namespace SelviTix.Modeler.Core.Processors
                 var edgeRulesFromDB = db.GNEdgeRules.Select(w => w.GeometricNetwork).Distinct().ToList();
                 var missingRulesFromDelete = db.GNEdgeRules.Where(w => w.IsDeletedAnyWay && w.IsNew == true).ToList();
 
-                var exists1 = edgeRules.Select(w => w.FromEdgeFeatureClass)
+                var edgeRuleFCs = edgeRules.Select(w => w.FromEdgeFeatureClass)
                                 .Union(edgeRules.Select(w => w.ToEdgeFeatureClass))
                                 .Union(edgeRules.Select(w => w.JunctionFeatureClass))
                                 .Distinct();
 
-                var exists2 = juncRules.Select(w => w.EdgeFeatureClass)
+                var juncRuleFCs = juncRules.Select(w => w.EdgeFeatureClass)
                                 .Union(juncRules.Select(w => w.JunctionFeatureClass)).Distinct();
 
                 // Every feature class named by an edge rule, whether as from edge, to edge or
                 // junction, must be in the network mapping; otherwise the rebuild for this network
                 // is skipped.
-                var missing1 = exists1.Except(mappedTables, StringComparer.OrdinalIgnoreCase);
-                var missing2 = exists2.Except(mappedTables, StringComparer.OrdinalIgnoreCase);
+                var missingEdgeRuleFCs = edgeRuleFCs.Except(mappedTables, StringComparer.OrdinalIgnoreCase);
+                var missingJuncRuleFCs = juncRuleFCs.Except(mappedTables, StringComparer.OrdinalIgnoreCase);
 
 
                 // The checks run before any editing starts, so a network with bad references keeps
                 // its current rules untouched.
-                if (missing1.Count() > 0)
+                if (missingEdgeRuleFCs.Count() > 0)
                 {
                     logger.AddError(string.Format(Properties.Resources.ERR_GN_EDGERULE_REF
-                            , gnName, string.Join(",", missing1.ToArray())), null);
+                            , gnName, string.Join(",", missingEdgeRuleFCs.ToArray())), null);
                     //skip readding of rules for this network
                     logger.AddMessage(string.Format(Properties.Resources.MSG_GN_SKIPPINGRULES , gnName));
                     continue;
                 }
 
-                if (missing2.Count() > 0)
+                if (missingJuncRuleFCs.Count() > 0)
                 {
                     logger.AddError(string.Format(Properties.Resources.ERR_GN_JUNCRULE_REF
-                            , gnName, string.Join(",", missing2.ToArray())), null);
+                            , gnName, string.Join(",", missingJuncRuleFCs.ToArray())), null);
                     //skip readding of rules for this network
                     logger.AddMessage(string.Format(Properties.Resources.MSG_GN_SKIPPINGRULES , gnName));
                     continue;
