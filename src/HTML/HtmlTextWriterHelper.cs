@@ -8,9 +8,9 @@ namespace SelviTix.Modeler.Core.HTML
     /// <summary>
     /// Passes AddAttribute straight through to the base writer.
     /// </summary>
-    class nothing:HtmlTextWriter
+    class PassThroughHtmlTextWriter:HtmlTextWriter
     {
-        public nothing(TextWriter textWriter):base(textWriter)
+        public PassThroughHtmlTextWriter(TextWriter textWriter):base(textWriter)
         {
 
         }
