@@ -53,13 +53,12 @@ namespace SelviTix.Modeler.Core.HTML
             foreach (TableSubtypeRep tableSubtype in table.Subtypes)
             {
                 string subtypeName = tableSubtype.Description.Value;
-                IEnumerable<TResult> x = field.SubtypeProperties.Where(w => w.SubtypeCode == tableSubtype.SubtypeCode).Select(selector);
-                string subtypeValue = x.First().ToString();
+                IEnumerable<TResult> subtypeValues = field.SubtypeProperties.Where(w => w.SubtypeCode == tableSubtype.SubtypeCode).Select(selector);
+                string subtypeValue = subtypeValues.First().ToString();
                 subStrings.Add($"{subtypeName}: {subtypeValue}");
             }
 
-            string ret = String.Join(Environment.NewLine, subStrings.ToArray());
-            return ret;
+            return String.Join(Environment.NewLine, subStrings.ToArray());
         }
         public static void AddMetadataColDefs(HtmlTextWriterHelper writer)
         {
