@@ -260,7 +260,7 @@ namespace SelviTix.Modeler.Core.Processors
             IDrawing drawing = sheet.CreateDrawingPatriarch();
             // The anchor spans columns 0 to 2 and rows 0 to 10; FormatComment repositions the box
             // afterwards.
-            IComment comment = drawing.CreateCellComment(NPOIHelper.CreateAnchor(sheet.Workbook, (short)0, 0, (short)0, 0, (short)0, 0, (short)2, 10));
+            IComment comment = drawing.CreateCellComment(NPOIHelper.CreateAnchor(sheet.Workbook, 0, 0, 0, 0, 0, 0, 2, 10));
             comment.String = NPOIHelper.CreateTextString(sheet.Workbook, commentVal);
             comment.Author = "";
             // Format and position the comment box
