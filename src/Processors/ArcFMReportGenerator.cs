@@ -687,9 +687,9 @@ namespace SelviTix.Modeler.Core.Processors
             {
                 IRow row = CreateRow(infoSheet, i, columns);
             }
-            int colIndex = 0;
-            AddValue(infoSheet, "Database Connection", colIndex, 0, null);
-            AddValue(infoSheet, db.ConnectionName, colIndex, 1, null);
+            int rowIndex = 0;
+            AddValue(infoSheet, "Database Connection", rowIndex, 0, null);
+            AddValue(infoSheet, db.ConnectionName, rowIndex, 1, null);
         }
 
     }

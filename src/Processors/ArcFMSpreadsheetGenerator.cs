@@ -432,11 +432,11 @@ namespace SelviTix.Modeler.Core.Processors
 
             }
 
-            int colIndex = 0;
-            // Pass colIndex (0) as the row and 0 or 1 as the column, which puts the label and
+            int rowIndex = 0;
+            // Pass rowIndex (0) as the row and 0 or 1 as the column, which puts the label and
             // connection name side by side on row 0.
-            AddValue(infoSheet, "Database Connection", colIndex, 0, null);
-            AddValue(infoSheet, db.ConnectionName, colIndex, 1, null);
+            AddValue(infoSheet, "Database Connection", rowIndex, 0, null);
+            AddValue(infoSheet, db.ConnectionName, rowIndex, 1, null);
         }
 
       
