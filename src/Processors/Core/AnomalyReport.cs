@@ -272,10 +272,10 @@ namespace SelviTix.Modeler.Core.Processors.Core
                     // skipped.
                     var annoParser = parser.SetExpression("", annoClass.Expression.Value);
 
-                    int intP1 = 0;
-                    int intP2 = 0;
+                    int errorLine = 0;
+                    int errorColumn = 0;
                     string errorString = "";
-                    annoParser.LastError(ref intP1, ref intP2, ref errorString);
+                    annoParser.LastError(ref errorLine, ref errorColumn, ref errorString);
 
                     for (int p = 0; p < annoParser.AttributeCount; p++)
                     {
