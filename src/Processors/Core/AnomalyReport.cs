@@ -384,7 +384,7 @@ namespace SelviTix.Modeler.Core.Processors.Core
                 {
                     // This groups codes by their description text. Any description shared by two
                     // or more codes gets one row that lists all of its codes.
-                    System.Collections.Generic.IEnumerable<System.Linq.IGrouping<string, DomainValueRep>> allDescriptions = domain.Values.GroupBy(w => w.Description.Value).Where(w => w.Count() > 1);
+                    IEnumerable<IGrouping<string, DomainValueRep>> allDescriptions = domain.Values.GroupBy(w => w.Description.Value).Where(w => w.Count() > 1);
 
                     foreach (var desRow in allDescriptions)
                     {
