@@ -159,10 +159,10 @@ namespace SelviTix.Modeler.Core.API
 
 					// ToTitleCase leaves all-capital words unchanged, so only lower or mixed case
 					// client names change, e.g. "oracle" becomes "Oracle".
-					TextInfo info2 = CultureInfo.CurrentCulture.TextInfo;
+					TextInfo textInfo = CultureInfo.CurrentCulture.TextInfo;
 
 					if (props.ContainsKey("DBCLIENT"))
-						info.Type = info2.ToTitleCase((string)props["DBCLIENT"]) + " Database";
+						info.Type = textInfo.ToTitleCase((string)props["DBCLIENT"]) + " Database";
 					else
 						info.Type = "Enterprise Database";
 
