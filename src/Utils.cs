@@ -601,10 +601,10 @@ namespace SelviTix.Modeler.Core
         /// Single-source variant: the list comes from one column of another sheet, excluding its
         /// header row.
         /// </summary>
-        private static void AddRangeValidation(ISheet sheet, int column, ISheet rangeSheetName, int rangeColumn)
+        private static void AddRangeValidation(ISheet sheet, int column, ISheet rangeSheet, int rangeColumn)
         {
             CellRangeAddress c = NPOIHelper.GetColumnCellRangeAddress(sheet, 1, rangeColumn);
-            string formulaExpression = c.FormatAsString(rangeSheetName.SheetName, true);
+            string formulaExpression = c.FormatAsString(rangeSheet.SheetName, true);
 
             IDataValidationConstraint constraint = NPOIHelper.CreateFormulaListConstraint(sheet.Workbook,
                     sheet,
@@ -729,12 +729,12 @@ namespace SelviTix.Modeler.Core
             SSBaseSchema tableSchema, out bool hasHeader, GDMSettings settings)
         {
             // add a new sheet target DB
-            ISheet indexSheet = wb.CreateSheet(tableSchema.SheetName);
+            ISheet sheet = wb.CreateSheet(tableSchema.SheetName);
             // Other methods locate cells by exact header text, so these names must match the
             // column names used by the AddValue calls.
             IEnumerable<SSColumnInfo> cols = tableSchema.GetColumns(settings.ExportType);
 
-            IRow row = CreateRow(indexSheet, 0, cols.Count());
+            IRow row = CreateRow(sheet, 0, cols.Count());
             hasHeader = cols.Count() > 0;
 
             int colIndex = 0;
@@ -743,7 +743,7 @@ namespace SelviTix.Modeler.Core
                 AddValue(row, col.Name, ref colIndex);
             }
 
-            return indexSheet;
+            return sheet;
         }
 
         /// <summary>
