@@ -976,7 +976,7 @@ namespace SelviTix.Modeler.Core
             AddValue(infoSheet, "Database Connection", rnum, 0);
             AddValue(infoSheet, db.ConnectionName, rnum, 1);
             rnum++;
-            bool dbdb = false;
+            bool isComparison = false;
             string oldvalue = "";
             string newvalue = "";
             // In comparison and update modes a second source is recorded, and the colour key is
@@ -986,7 +986,7 @@ namespace SelviTix.Modeler.Core
                 AddValue(infoSheet, "Model File Name", rnum, 0);
                 AddValue(infoSheet, db.ModelFileName, rnum, 1);
                 rnum++;
-                dbdb = true;
+                isComparison = true;
                 oldvalue = "Database";
                 newvalue = "Spreadsheet";
             }
@@ -995,7 +995,7 @@ namespace SelviTix.Modeler.Core
                 AddValue(infoSheet, "Secondary Database", rnum, 0);
                 AddValue(infoSheet, db.ModelFileName, rnum, 1);
                 rnum++;
-                dbdb = true;
+                isComparison = true;
                 oldvalue = "Primary Database";
                 newvalue = "Secondary Database";
 
@@ -1010,7 +1010,7 @@ namespace SelviTix.Modeler.Core
             // Two extra increments leave blank rows between the run info and the key.
             rnum++;
             rnum++;
-            if (dbdb)
+            if (isComparison)
             {
                 AddValue(infoSheet, "Key", rnum, 0);
                 rnum++;
