@@ -1310,8 +1310,7 @@ namespace SelviTix.Modeler.Core
             var expressionFunc = expression.Compile();
           
             // Invoke the expression as a normal function (passing along the default model instance as the parameter)
-            var returnValue = expressionFunc.Invoke(modelInstance);
-            return returnValue;
+            return expressionFunc.Invoke(modelInstance);
         }
 
 
@@ -1783,8 +1782,7 @@ namespace SelviTix.Modeler.Core
 
         public static IRow CreateRow(ISheet sheet, int index)
         {
-            IRow row = sheet.CreateRow(index);
-            return row;
+            return sheet.CreateRow(index);
         }
 
         /// <summary>
@@ -1815,8 +1813,7 @@ namespace SelviTix.Modeler.Core
             // The current header "Marked for Delete" is tried first, then the older "Change Type".
             // "D" and "Y" in any case mean delete. A missing column means no deletion.
             string changeType = Utils.GetCellValue(row, "Marked for Delete", "Change Type", true);
-            bool wantMarkDelete = changeType != null && (changeType.ToUpper() == "D" || changeType.ToUpper() == "Y");
-            return wantMarkDelete;
+            return changeType != null && (changeType.ToUpper() == "D" || changeType.ToUpper() == "Y");
         }
 
         public static void ReadAbstractFields<T>(IRow row, MetadataRep<T> rep, bool isNew)

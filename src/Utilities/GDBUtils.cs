@@ -106,9 +106,7 @@ namespace SelviTix.Modeler.Core.Utilities
                 }
 
                 // Get the name
-                IWorkspaceName wsName = gxDb.WorkspaceName;
-
-                return wsName;
+                return gxDb.WorkspaceName;
             }
             catch (Exception)
             {
@@ -242,9 +240,7 @@ namespace SelviTix.Modeler.Core.Utilities
 
             // wsFact is still null for an unrecognised extension, so this throws
             // NullReferenceException.
-            var ws = wsFact.OpenFromFile(path, 0);
-
-            return ws;
+            return wsFact.OpenFromFile(path, 0);
         }
 
         #endregion Public Methods
